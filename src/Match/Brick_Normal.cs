@@ -1,0 +1,7 @@
+namespace Titan.Match
+{
+    public class Brick_Normal : Brick
+    {
+
+    } // Brick_Normal
+}

@@ -1,0 +1,83 @@
+/*
+ * Queues callbacks from any thread and runs them later, when UpdateNativeCallbackManager is
+ * called, with a lock guarding the lists. Each parameterized callback keeps its argument in a
+ * parallel list at the same index.
+ */
+using System;
+using System.Collections.Generic;
+
+public class NativeCallbackManager
+{
+	#region singleton
+
+	private static NativeCallbackManager instance = null;
+	public static NativeCallbackManager Instance
+	{
+		get
+		{
+			if (instance == null)
+			{
+				instance = new NativeCallbackManager();
+			}
+			return instance;
+		}
+	}
+
+	#endregion
+
+	private List<Action> delegateList;
+	private List<Action<object>> delegateList2;
+	private List<object> delegateList2Params;
+	private object locker = new object();
+	public NativeCallbackManager()
+	{
+		delegateList = new List<Action>(10);
+		delegateList2 = new List<Action<object>>(10);
+		delegateList2Params = new List<object>(10);
+	}
+
+	public void AddMethod(Action method)
+	{
+		lock (locker)
+		{
+			delegateList.Add(method);
+		}
+	}
+
+	public void AddMethod(Action<object> method, object obj)
+	{
+		lock (locker)
+		{
+			delegateList2.Add(method);
+			delegateList2Params.Add(obj);
+		}
+	}
+
+	public void UpdateNativeCallbackManager()
+	{
+		// The lock is held while the callbacks run. A callback that queues another on the same
+		// thread re-enters the lock, and because the loop reads Count live, the new entry runs in
+		// this same pass.
+		lock (locker)
+		{
+			// execute queued functions
+			if (delegateList.Count > 0)
+			{
+				for (int i = 0; i < delegateList.Count; i++)
+				{
+					delegateList[i]();
+				}
+				delegateList.Clear();
+			}
+			if (delegateList2.Count > 0)
+			{
+				for (int i = 0; i < delegateList2.Count; i++)
+				{
+					delegateList2[i](delegateList2Params[i]);
+				}
+				delegateList2.Clear();
+				delegateList2Params.Clear();
+			}
+		}
+	}
+}

@@ -1,0 +1,28 @@
+using UnityEngine;
+using Titan.DialogStates;
+using Titan.Sound;
+
+public class PostmatchStarSoundActivator : MonoBehaviour
+{
+    [SerializeField]
+    DialogState_LevelTree_Postmatch LT_Postmatch;
+
+    public void PlayStarSound(int starId)
+    {
+        //The index of the position in the chord.
+        starId--;
+
+        //Determines the octave of the chord.
+        starId *= 2;
+
+        //The relative tonality of the sound.
+        float P = Mathf.Pow(2, starId / 12f);
+
+        LT_Postmatch.StarSoundObject.Play(1f, P);
+    }
+
+    public void PlayFlawlessCrownSound()
+    {
+        LT_Postmatch.PlayFlawlessCrownSound();
+    }
+}

@@ -1,0 +1,68 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Titan.Match;
+using Titan.Match.Monitors;
+using Titan.Ui;
+using Titan.Analytics;
+using Titan.Sound;
+using Titan.Managers;
+using Titan.Simulation.Spawners;
+using Titan.Simulation.Database;
+using Titan.BrickLogic;
+using Titan.BrickLogic.Addons;
+using Titan.GameStates;
+
+namespace Titan.Ui
+{
+    public class TutorialTip_LevelTypeStarHunt : TutorialTip
+    {
+        [SerializeField]
+        GameObject timeBar;
+        [SerializeField]
+        Transform highlightedRoot;
+
+        Transform scoreBarParent;
+
+        protected override void CheckTutorialConditions()
+        {
+            if (PlayerManager.Instance.CurrentPlayer.GetLevelData(6).analytics_levelVisited)
+            {
+                seenCount = maxSeenCount;
+
+                SetSerializedData();
+
+                GameManager.Instance.SaveGame();
+            }
+        }
+
+        protected override void Show()
+        {
+            gameObject.SetActive(true);
+
+            scoreBarParent = timeBar.transform.parent;
+            timeBar.transform.SetParent(highlightedRoot, true);
+
+            Time.timeScale = 0f;
+            needsTimeScaleZero = true;
+
+            MatchLogicController matchLogicController = (MatchLogicController)MatchGameState.Instance.LogicController;
+            matchLogicController.PlayCharacterAnimation(Titan.GameStates.MatchLogicController.CharacterControllerMatchAction.Tutorial_LevelTypeStarHunt);
+        }
+
+        public override void Hide()
+        {
+            gameObject.SetActive(false);
+
+            if (scoreBarParent != null)
+            {
+                timeBar.transform.SetParent(scoreBarParent, true);
+            }
+
+            needsTimeScaleZero = false;
+
+            MatchLogicController matchLogicController = (MatchLogicController)MatchGameState.Instance.LogicController;
+            matchLogicController.SpeedUp();
+            matchLogicController.TriggerCharacterAnimationOutro();
+        }
+    }
+}

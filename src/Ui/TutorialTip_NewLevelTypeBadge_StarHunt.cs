@@ -1,0 +1,41 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Titan.Managers;
+using Titan.Localization;
+
+namespace Titan.Ui
+{
+    public class TutorialTip_NewLevelTypeBadge_StarHunt : TutorialTip
+    {
+        [SerializeField] Text levelTypeDescriptionText;
+        [SerializeField] Color newLevelTypeDescriptionColor = Color.yellow;
+
+        Color baseColor;
+
+
+        protected override void Initialize()
+        {
+            if (!isInitialized)
+            {
+                isInitialized = true;
+
+                baseColor = levelTypeDescriptionText.color;
+            }
+        }
+
+        protected override void Show ()
+        {
+            base.Show();
+
+            levelTypeDescriptionText.color = newLevelTypeDescriptionColor;
+        }
+
+        public override void Hide()
+        {
+            base.Hide();
+
+            levelTypeDescriptionText.color = baseColor;
+        }
+    }
+
+}
