@@ -13,7 +13,6 @@ using Titan.Localization;
 using Titan.Managers;
 using Titan.Match;
 using Titan.Serialization;
-using Titan.Time;
 using UnityEngine;
 using Titan.Levels;
 

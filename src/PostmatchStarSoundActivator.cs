@@ -1,6 +1,5 @@
 using UnityEngine;
 using Titan.DialogStates;
-using Titan.Sound;
 
 public class PostmatchStarSoundActivator : MonoBehaviour
 {

@@ -1,5 +1,5 @@
 using Titan.Managers;
-using Titan.Match.PadColorScheme;
+using static Titan.Match.PadColorScheme;
 using Titan.Serialization;
 using System.Collections.Generic;
 

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Titan.Ui;
 using Titan.GameStates;
-using Titan.Match.PowerUp;
+using static Titan.Match.PowerUp;
 using Titan.Localization;
 using Titan.Audio;
 

@@ -82,7 +82,7 @@ namespace Titan.DialogStates {
 		{
 			RemoteConfig.CurrencyRewardGenerator.CurrencyReward currencyReward = RemoteConfig.Instance.DailyRewardGenerator.GenerateReward();
 			
-			DailyRewardType rewardType = currencyReward.type == RemoteConfig.CurrencyRewardGenerator.CurrencyType.PRIMARY ? DailyRewardType.Coin : DailyRewardType.Gem;
+			DailyRewardType rewardType = currencyReward.type == RemoteConfig.CurrencyRewardGenerator.CurrencyType.Primary ? DailyRewardType.Coin : DailyRewardType.Gem;
 			randomizerAnimator.Play( rewardType, currencyReward.amount );
 		}
 	}

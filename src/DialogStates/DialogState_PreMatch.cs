@@ -6,7 +6,7 @@ using Titan.Managers;
 using UiButton = Titan.Ui.UiButton;
 using UiButtonEventType = Titan.Ui.UiButtonEventType;
 using Titan.Misc;
-using Titan.Match.PowerUp;
+using static Titan.Match.PowerUp;
 using HomeUiController = Titan.GameStates.HomeUiController;
 using FacebookLeaderboard = Titan.Ui.FacebookMatchLevelLeaderboard;
 using Titan.GameStates;
@@ -547,7 +547,7 @@ namespace Titan.DialogStates
             {
                 switch ((FacebookLeaderboard.UiAction)data)
                 {
-                    case FacebookLeaderboard.UiAction.InviteFriends:
+                    case FacebookLeaderboard.UiAction.Invite:
                         FacebookManager.Instance.OpenInviteFriendsWindow();
                         break;
                     case FacebookLeaderboard.UiAction.Connect:

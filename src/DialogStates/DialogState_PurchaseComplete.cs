@@ -1,6 +1,5 @@
 using UnityEngine;
 using UnityEngine.UI;
-using Utility;
 using Titan.Ui;
 using Titan.Managers;
 

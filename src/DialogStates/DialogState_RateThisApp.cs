@@ -1,5 +1,5 @@
 using UnityEngine;
-using Utility;
+using static Titan.Utility;
 using Titan.Ui;
 using Titan.Managers;
 using Titan.Localization;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Utility;
 using Titan.Ui;
 using Titan.Managers;
 using Titan.GameStates;

@@ -5,7 +5,7 @@ namespace Titan.DialogStates
     using Titan.Localization;
     using Titan.Managers;
     using Titan.Match;
-    using Titan.Match.PowerUp;
+    using static Titan.Match.PowerUp;
     using Titan.Ui;
     using UnityEngine;
     using UnityEngine.UI;

@@ -5,7 +5,6 @@ using UnityEngine.UI;
 using Titan.GameStates;
 using Titan.Managers;
 using Titan.Ui;
-using Titan.Utilities;
 using Titan.Match;
 using Titan.Localization;
 

@@ -7,7 +7,6 @@ using Titan.GameStates;
 using Titan.Managers;
 using Titan.Match;
 using Titan.Ui;
-using Titan.Utilities;
 
 using Titan.Localization;
 

@@ -4,7 +4,6 @@ using Titan.Ui;
 using Titan.Managers;
 using Titan.DialogStates;
 using Titan.LevelTree;
-using Titan.HighScore;
 using Titan.Match;
 
 namespace Titan.GameStates

@@ -9,7 +9,7 @@ using Titan.Managers;
 using Titan.Levels;
 using Titan.Localization;
 using Titan.Match;
-using Titan.Match.PowerUp;
+using static Titan.Match.PowerUp;
 using Titan.Match.VisualEffects;
 using Titan.Misc;
 using Titan.Ui;

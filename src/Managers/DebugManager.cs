@@ -6,7 +6,6 @@
  * toggle the level-tree shortcut buttons when the game state changes. A half-second accumulator in
  * Update refreshes the FPS label while the build enables the menu.
  */
-using DarkTonic.MasterAudio;
 using Facebook.Unity;
 using System;
 using Titan.DialogStates;
@@ -362,12 +361,12 @@ namespace Titan.Managers
                 customLevelFocus = 0;
             }
 
-            HomeGameState.Instance.UiController.LevelTreeController.FocusCurrentLevel(customLevelFocus);
+            ((HomeUiController)HomeGameState.Instance.UiController).LevelTreeController.FocusCurrentLevel(customLevelFocus);
         }
 
         public void JumpToLastLevel()
         {
-            HomeGameState.Instance.UiController.LevelTreeController.FocusCurrentLevel(LevelManager.Instance.NumberOfLevels - 1);
+            ((HomeUiController)HomeGameState.Instance.UiController).LevelTreeController.FocusCurrentLevel(LevelManager.Instance.NumberOfLevels - 1);
         }
     }   
 }

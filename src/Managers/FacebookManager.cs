@@ -14,9 +14,7 @@ using System;
 using UnityEngine.Events;
 using Firebase.Analytics;
 using Titan.DialogStates;
-using Titan.Firebase;
 using Titan.GameStates;
-using Titan.Upsight;
 
 namespace Titan.Managers
 {
@@ -142,7 +140,7 @@ namespace Titan.Managers
                 }
             }
             
-            HomeGameState.Instance.UiController.SetInboxMessagesCount(cnt);
+            ((HomeUiController)HomeGameState.Instance.UiController).SetInboxMessagesCount(cnt);
         }
 
         public void DeleteRequest(string requestId, FacebookDelegate<IGraphResult> onRequestDeleteCallback)
@@ -245,7 +243,7 @@ namespace Titan.Managers
                     }
                 }
 
-                HomeGameState.Instance.UiController.SetInboxMessagesCount(cnt);
+                ((HomeUiController)HomeGameState.Instance.UiController).SetInboxMessagesCount(cnt);
 
                 DialogState dialogState = gameManager.CurrentDialogState;
 

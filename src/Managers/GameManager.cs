@@ -554,7 +554,7 @@ namespace Titan.Managers
             LoadLocalGame();
             AdsManager.Instance.Initialize();
             IabManager.Instance.Initialize();
-            PlayerManager.Instance.GooglePlaySignIn(isAutomatic: true);
+            PlayerManager.Instance.GooglePlaySignIn(silent: true);
             TryToFetchRemoteConfigValues();
 
             NotificationManager.Instance.CancelAllNotifications();
@@ -601,7 +601,7 @@ namespace Titan.Managers
 
         public void TestInternetConnection()
         {
-            StartCoroutine(GlobalSettings.Instance.TestInternetConnection(settingToDevice:true));
+            StartCoroutine(GlobalSettings.Instance.TestInternetConnection(notifyRateThisAppDialog:true));
         }
 
         void HandleLogMessageReceived(string logString, string stackTrace, LogType type)

@@ -574,7 +574,7 @@ namespace Titan.Managers
             // were.
             quest.AmountNeeded = 1;
 
-            if (quest.QuestType == Quest.QuestType_ENUM.BreakBricks)
+            if (quest.QuestType == Quest.QuestType_ENUM.DestroyBricks)
             {
                 // Slots 0 and 1 pay 30 and 60 coins; slot 2 pays gems, 1 for most types and 2 for
                 // ReachLevel and ScorePoints.

@@ -2,7 +2,6 @@ namespace Titan.Match
 {
 	using System;
 	using System.Collections.Generic;
-	using Titan.Utilities.Backend;
 	using UnityEngine;
 
 	public class BreakoutLevelCollection : EditorFriendlyScriptableObject

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 
-using Utility;
 using Titan.Managers;
 using Titan.Match.VisualEffects;
 using Titan.GameStates;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using UnityEngine;
-using Titan.Tracking;
 using Titan.Audio;
 using Titan.Managers;
 using Titan.Localization;

@@ -1,5 +1,4 @@
 using UnityEngine;
-using Titan.Tracking;
 using Titan.Audio;
 using Titan.Managers;
 

@@ -2,7 +2,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using Titan.Audio;
 using Titan.Managers;
-using Titan.Tracking;
 using Titan.Localization;
 
 namespace Titan.Match

@@ -1,5 +1,4 @@
 using Titan.GameStates;
-using Titan.SaveSystem;
 using Titan.Levels;
 
 namespace Titan.Match

@@ -3,7 +3,6 @@ namespace Titan.Match
     using System.Collections.Generic;
     using UnityEngine;
     using Titan.GameStates;
-    using Titan.Analytics;
     using Titan.Managers;
     using Titan.Audio;
 

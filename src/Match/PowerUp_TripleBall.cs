@@ -5,7 +5,6 @@ namespace Titan.Match
     using UnityEngine.UI;
     using Titan.Managers;
     using System;
-    using Titan.Analytics;
     using Firebase.Analytics;
     using Titan.Misc;
     using Titan.GameStates;

@@ -2,7 +2,6 @@ namespace Titan.Match
 {
     using System.Collections.Generic;
     using UnityEngine;
-    using Titan.Analytics;
     using Titan.Audio;
     using Titan.Managers;
     using Titan.GameStates;

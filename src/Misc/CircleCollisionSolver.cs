@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using Titan.GameStates;
 using Titan.Managers;
 using Titan.Match;
-using Titan.Match.PowerUp;
+using static Titan.Match.PowerUp;
 using UnityEngine;
 
 namespace Titan.Misc

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Titan.Managers;
 using Titan.GameStates;
-using Titan.Sound;
 
 namespace Titan.Ui
 {

@@ -128,7 +128,7 @@ namespace Titan.Ui
 						transform_progress.sizeDelta = new Vector2(((float)quest.CurrentAmount / (float)quest.AmountNeeded) * transform_progressBar.sizeDelta.x, transform_progress.sizeDelta.y);
 					}
 
-					if (quest.QuestRewardType == Quest.QuestReward.Coins)
+					if (quest.QuestRewardType == Quest.QuestRewardType_ENUM.Coin)
 					{
 						coin.SetActive(true);
 						txt_rewardAmount.color = coinRewardColor;
