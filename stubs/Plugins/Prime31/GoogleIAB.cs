@@ -1,4 +1,4 @@
-/* Stand-in for Prime31's Google Play billing (GoogleIAB, GoogleIABManager events, GooglePurchase, GoogleSkuInfo): billing is supported; the inventory answers the asked SKUs found in the store catalogue billing_catalogue.json under persistentDataPath (SKU to price and currency; made with the asked SKUs at 0.99 USD when missing) and the owned purchases of billing_purchases.json. No payment is ever taken: a purchase fails as not paid, unless a test sets GoogleIAB.paid. Consuming a purchase never made fails. Events come on the main thread a frame later. */
+/* Stand-in for Prime31's Google Play billing (GoogleIAB, GoogleIABManager events, GooglePurchase, GoogleSkuInfo): billing is supported; the inventory answers the asked SKUs found in the store catalogue billing_catalogue.json under persistentDataPath (SKU to price and currency) and the owned purchases of billing_purchases.json. No payment is ever taken: a purchase fails as not paid, unless a test sets GoogleIAB.paid. Consuming a purchase never made fails. Events come on the main thread a frame later. */
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -63,12 +63,6 @@ namespace Prime31
 			lock (PluginState.Sync)
 			{
 				Dictionary<string, CatalogueItem> catalogue = PluginState.Load<Dictionary<string, CatalogueItem>>(Catalogue);
-				if (catalogue.Count == 0)
-				{
-					foreach (string sku in skus)
-						catalogue[sku] = new CatalogueItem { price = 0.99, currency = "USD" };
-					PluginState.Save(Catalogue, catalogue);
-				}
 				found = skus.Where(catalogue.ContainsKey).Select(sku => new GoogleSkuInfo
 				{
 					productId = sku, priceAmountMicros = (long)Math.Round(catalogue[sku].price * 1000000), priceCurrencyCode = catalogue[sku].currency,

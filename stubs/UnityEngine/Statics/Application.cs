@@ -1,4 +1,4 @@
-/* Stand-in for UnityEngine's Application and its enums (LogType, RuntimePlatform, SystemLanguage, NetworkReachability): the device the host plays, an Android phone without network. persistentDataPath defaults to save/ under the working folder and is made on demand; OpenURL logs the address; Quit sets quitRequested, which the host reads to end. */
+/* Stand-in for UnityEngine's Application and its enums (LogType, RuntimePlatform, SystemLanguage, NetworkReachability): the device the host plays, an Android phone on a local network (Ping reaches this machine only). persistentDataPath defaults to save/ under the working folder and is made on demand; OpenURL logs the address; Quit sets quitRequested, which the host reads to end. */
 using System;
 using System.IO;
 
@@ -43,7 +43,7 @@ namespace UnityEngine
 		public static string installerName { get; set; } = "com.android.vending";
 		public static int targetFrameRate { get; set; } = -1;
 		public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
-		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.NotReachable;
+		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 		public static bool quitRequested { get; set; }
 
 		public static void OpenURL(string url) { Console.Error.WriteLine("OpenURL: " + url); }
