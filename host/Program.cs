@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using Titan.Audio;
 using Titan.Managers;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -39,7 +40,14 @@ static class Program
 
 		new GameObject("EventSystem").AddComponent<EventSystem>();
 		GameObject managers = new GameObject("GameManager");
-		managers.AddComponent<AudioManager>();
+		/* The scene's shared sounds, as the editor set them on AudioManager. */
+		AudioManager.GlobalAudioObjects sounds = managers.AddComponent<AudioManager>().globalAudioObjects;
+		sounds.mainMenuMusicAO = Resources.Load<AudioObject>("Audio/MainMenuMusic");
+		sounds.matchMusicAO = Resources.Load<AudioObject>("Audio/MatchMusic");
+		sounds.coinAO = Resources.Load<AudioObject>("Audio/Coin");
+		sounds.gemAO = Resources.Load<AudioObject>("Audio/Gem");
+		sounds.buttonSound_Low = Resources.Load<AudioObject>("Audio/ButtonLow");
+		sounds.buttonSound_High = Resources.Load<AudioObject>("Audio/ButtonHigh");
 		/* On its own child: in a release build its Awake switches its object off. */
 		GameObject debug = new GameObject("DebugManager");
 		debug.transform.SetParent(managers.transform, false);

@@ -73,13 +73,18 @@ namespace UnityEngine
 			return t;
 		}
 
-		/* 1: values from the data by field (or engine property) name; 2-3: for the game's serialized fields still empty,
-		   references found in the tree or made, empty arrays and lists, made [Serializable] objects, "" for strings. */
+		/* 1: values from the data by field (or engine property) name; 2-3: for the game's serialized fields still empty
+		   and not given (a null given in the data stays null), references found in the tree or made, empty arrays and
+		   lists, made [Serializable] objects, "" for strings. */
 		internal static void Fill(object target, JsonElement data, Transform root, GameObject owner)
 		{
+			HashSet<string> given = new HashSet<string>();
 			if (data.ValueKind == JsonValueKind.Object)
 				foreach (JsonProperty p in data.EnumerateObject())
+				{
 					Set(target, p.Name, p.Value, root, owner);
+					given.Add(p.Name);
+				}
 			if (target.GetType().Assembly == engine || depth > 8)
 				return;
 			depth++;
@@ -90,7 +95,7 @@ namespace UnityEngine
 					if (f.DeclaringType.Assembly == engine)
 						continue;
 					object v = f.GetValue(target);
-					if (v == null && (v = Default(f.FieldType, f.Name, target, root, owner)) != null)
+					if (v == null && !given.Contains(f.Name) && (v = Default(f.FieldType, f.Name, target, root, owner)) != null)
 						f.SetValue(target, v);
 					else if (v != null && IsValueClass(v.GetType()) && v.GetType().Assembly != engine)
 						Fill(v, default(JsonElement), root, owner);
