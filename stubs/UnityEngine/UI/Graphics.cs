@@ -54,8 +54,11 @@ namespace UnityEngine.UI
 
 	public class Text : MaskableGraphic
 	{
-		public string text = "";
+		[SerializeField] string m_Text = "";
 		public Font font;
+
+		/* As in Unity, a null text is kept as "". */
+		public string text { get { return m_Text; } set { m_Text = value ?? ""; } }
 
 		/* No layout here: one line per line break of the text. */
 		public TextGenerator cachedTextGenerator
