@@ -11,7 +11,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 
-static class Program
+public static class Program
 {
 	static bool failed;
 
@@ -38,22 +38,7 @@ static class Program
 		}
 		Application.logMessageReceived += (text, stack, type) => failed |= type == LogType.Exception;
 
-		new GameObject("EventSystem").AddComponent<EventSystem>();
-		GameObject managers = new GameObject("GameManager");
-		/* The scene's shared sounds, as the editor set them on AudioManager. */
-		AudioManager.GlobalAudioObjects sounds = managers.AddComponent<AudioManager>().globalAudioObjects;
-		sounds.mainMenuMusicAO = Resources.Load<AudioObject>("Audio/MainMenuMusic");
-		sounds.matchMusicAO = Resources.Load<AudioObject>("Audio/MatchMusic");
-		sounds.coinAO = Resources.Load<AudioObject>("Audio/Coin");
-		sounds.gemAO = Resources.Load<AudioObject>("Audio/Gem");
-		sounds.buttonSound_Low = Resources.Load<AudioObject>("Audio/ButtonLow");
-		sounds.buttonSound_High = Resources.Load<AudioObject>("Audio/ButtonHigh");
-		/* On its own child: in a release build its Awake switches its object off. */
-		GameObject debug = new GameObject("DebugManager");
-		debug.transform.SetParent(managers.transform, false);
-		debug.AddComponent<DebugManager>();
-		managers.AddComponent<VisualEffectManager>();
-		managers.AddComponent<GameManager>();
+		MakeFirstScene();
 		Check();
 
 		string line;
@@ -76,6 +61,27 @@ static class Program
 		PlayerLoop.SendToAll("OnApplicationPause", true);
 		PlayerLoop.SendToAll("OnApplicationQuit");
 		return failed ? 1 : 0;
+	}
+
+	/* The first scene: the event system and the one object holding the managers, in the order their Awake needs. */
+	public static void MakeFirstScene()
+	{
+		new GameObject("EventSystem").AddComponent<EventSystem>();
+		GameObject managers = new GameObject("GameManager");
+		/* The scene's shared sounds, as the editor set them on AudioManager. */
+		AudioManager.GlobalAudioObjects sounds = managers.AddComponent<AudioManager>().globalAudioObjects;
+		sounds.mainMenuMusicAO = Resources.Load<AudioObject>("Audio/MainMenuMusic");
+		sounds.matchMusicAO = Resources.Load<AudioObject>("Audio/MatchMusic");
+		sounds.coinAO = Resources.Load<AudioObject>("Audio/Coin");
+		sounds.gemAO = Resources.Load<AudioObject>("Audio/Gem");
+		sounds.buttonSound_Low = Resources.Load<AudioObject>("Audio/ButtonLow");
+		sounds.buttonSound_High = Resources.Load<AudioObject>("Audio/ButtonHigh");
+		/* On its own child: in a release build its Awake switches its object off. */
+		GameObject debug = new GameObject("DebugManager");
+		debug.transform.SetParent(managers.transform, false);
+		debug.AddComponent<DebugManager>();
+		managers.AddComponent<VisualEffectManager>();
+		managers.AddComponent<GameManager>();
 	}
 
 	static void Run(string command, string arg)

@@ -70,20 +70,7 @@ namespace Titan.Tests
 		static void Make()
 		{
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "titan-tests", Path.GetRandomFileName());
-			new GameObject("EventSystem").AddComponent<EventSystem>();
-			GameObject managers = new GameObject("GameManager");
-			AudioManager.GlobalAudioObjects sounds = managers.AddComponent<AudioManager>().globalAudioObjects;
-			sounds.mainMenuMusicAO = Resources.Load<AudioObject>("Audio/MainMenuMusic");
-			sounds.matchMusicAO = Resources.Load<AudioObject>("Audio/MatchMusic");
-			sounds.coinAO = Resources.Load<AudioObject>("Audio/Coin");
-			sounds.gemAO = Resources.Load<AudioObject>("Audio/Gem");
-			sounds.buttonSound_Low = Resources.Load<AudioObject>("Audio/ButtonLow");
-			sounds.buttonSound_High = Resources.Load<AudioObject>("Audio/ButtonHigh");
-			GameObject debug = new GameObject("DebugManager");
-			debug.transform.SetParent(managers.transform, false);
-			debug.AddComponent<DebugManager>();
-			managers.AddComponent<VisualEffectManager>();
-			managers.AddComponent<GameManager>();
+			Program.MakeFirstScene();
 		}
 
 		/* What went wrong while the scene started, whichever test made it. */
