@@ -145,22 +145,27 @@ namespace Facebook.Unity
 		/* App activation is an app event, which the stand-in does not keep. */
 		public static void ActivateApp() { }
 
+		/* The login dialog answers a frame later; the session starts only then, as the SDK's does. */
 		public static void LogInWithReadPermissions(IEnumerable<string> permissions, FacebookDelegate<ILoginResult> callback)
 		{
-			Result result;
-			lock (PluginState.Sync)
+			List<object> granted = permissions.Cast<object>().ToList();
+			PluginCallbacks.Post(() =>
 			{
-				Graph g = Graph.Load();
-				g.logged_in = g.login_accepted;
-				PluginState.Save(Graph.File, g);
-				SetSession(g.logged_in, g.device_user);
-				result = !g.logged_in ? new Result(null, true) : new Result(new Dictionary<string, object>
+				Result result;
+				lock (PluginState.Sync)
 				{
-					{ "user_id", g.device_user }, { "access_token", AccessToken.CurrentAccessToken.TokenString },
-					{ "granted_permissions", permissions.Cast<object>().ToList() }
-				}) { AccessToken = AccessToken.CurrentAccessToken };
-			}
-			Answer(callback, result);
+					Graph g = Graph.Load();
+					g.logged_in = g.login_accepted;
+					PluginState.Save(Graph.File, g);
+					SetSession(g.logged_in, g.device_user);
+					result = !g.logged_in ? new Result(null, true) : new Result(new Dictionary<string, object>
+					{
+						{ "user_id", g.device_user }, { "access_token", AccessToken.CurrentAccessToken.TokenString }, { "granted_permissions", granted }
+					}) { AccessToken = AccessToken.CurrentAccessToken };
+				}
+				if (callback != null)
+					callback(result);
+			});
 		}
 
 		public static void LogOut()

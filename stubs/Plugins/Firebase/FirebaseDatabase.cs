@@ -1,4 +1,5 @@
-/* Stand-in for the Firebase Realtime Database: one JSON tree in firebase_database.json under persistentDataPath, read and written by path. Reads answer as the SDK does: whole numbers boxed as long, objects as Dictionary<string,object>, a missing node as null; tasks complete on a thread-pool thread. */
+/* Stand-in for the Firebase Realtime Database: one JSON tree in firebase_database.json under persistentDataPath, read and written by path. Reads answer as the SDK does: whole numbers boxed as long, objects as Dictionary<string,object>, a missing node as null; tasks complete on a thread-pool thread, in the order they were asked, as the SDK keeps a client's reads after its own writes. */
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.Json;
@@ -25,6 +26,8 @@ namespace Firebase.Database
 	public class DatabaseReference
 	{
 		const string File = "firebase_database.json";
+		static readonly object order = new object();
+		static Task last = Task.CompletedTask;
 		readonly string[] path;
 
 		internal DatabaseReference(string[] path) { this.path = path; }
@@ -34,9 +37,19 @@ namespace Firebase.Database
 			return new DatabaseReference(path.Concat(pathString.Split('/', System.StringSplitOptions.RemoveEmptyEntries)).ToArray());
 		}
 
+		static Task<T> InOrder<T>(Func<T> work)
+		{
+			lock (order)
+			{
+				Task<T> next = last.ContinueWith(_ => work(), TaskScheduler.Default);
+				last = next;
+				return next;
+			}
+		}
+
 		public Task<DataSnapshot> GetValueAsync()
 		{
-			return Task.Run(() =>
+			return InOrder(() =>
 			{
 				lock (PluginState.Sync)
 				{
@@ -50,7 +63,7 @@ namespace Firebase.Database
 
 		public Task SetValueAsync(object value)
 		{
-			return Task.Run(() =>
+			return InOrder(() =>
 			{
 				lock (PluginState.Sync)
 				{
@@ -66,6 +79,7 @@ namespace Firebase.Database
 					else
 						node[path[^1]] = JsonSerializer.SerializeToNode(value);
 					System.IO.File.WriteAllText(PluginState.PathOf(File), root.ToJsonString(new JsonSerializerOptions { WriteIndented = true }));
+					return true;
 				}
 			});
 		}
