@@ -154,6 +154,7 @@ namespace Titan
             lastLevelIdWhenRateThisAppWasShown = br.ReadByte();
             wasFirstSessionInitialized = br.ReadBoolean();
             int numLocalNotificationIds = br.ReadInt32();
+            localNotificationIds.Clear();
             for (int i = 0; i < numLocalNotificationIds; i++)
             {
                 localNotificationIds.Add(br.ReadInt32());
@@ -172,6 +173,7 @@ namespace Titan
             numberOfTimesRateThisAppWasShown = br.ReadByte();
             wasFirstSessionInitialized = br.ReadBoolean();
             int numLocalNotificationIds = br.ReadInt32();
+            localNotificationIds.Clear();
             for (int i = 0; i < numLocalNotificationIds; i++)
             {
                 localNotificationIds.Add(br.ReadInt32());
@@ -190,6 +192,7 @@ namespace Titan
             numberOfTimesRateThisAppWasShown = br.ReadByte();
             wasFirstSessionInitialized = br.ReadBoolean();
             int numLocalNotificationIds = br.ReadInt32();
+            localNotificationIds.Clear();
             for (int i = 0; i < numLocalNotificationIds; i++)
             {
                 localNotificationIds.Add(br.ReadInt32());

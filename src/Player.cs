@@ -658,6 +658,7 @@ namespace Titan
         {
             // Buying equips the pad at once with colour scheme 0, and that scheme is marked
             // Equipped.
+            SetEquippedPadColorSchemeStatusToOwned();
             EquippedPadId = (byte)padIndex;
             EquippedPadColorId = 0;
 
@@ -705,12 +706,11 @@ namespace Titan
         /// </summary>
         public void EquipPad(int padIndex, int padColorScheme)
         {
+            SetEquippedPadColorSchemeStatusToOwned();
             EquippedPadId = (byte)padIndex;
             EquippedPadColorId = (byte)padColorScheme;
 
             SerializedPadData serializedPadData = serializedPadDataArray[EquippedPadId];
-            // Only the newly equipped scheme's status changes here; the previously equipped one
-            // keeps whatever status it had.
             serializedPadData.SetPadColorSchemeData(EquippedPadColorId, PadColorScheme.PadColorSchemeStatus.Equipped);
 
             GameManager.Instance.SaveGame();

@@ -160,7 +160,7 @@ namespace Titan.DialogStates
 
             if (!this.payWithCurrencyTimePressure.UpdateTimePressure())
             {
-                this.ActivateOnGiveUp();
+                this.OnGiveUp();
             }
 
             this.canBuy = this.actualPrice <= PlayerManager.Instance.CurrentPlayer.SecondaryCurrency;

@@ -130,7 +130,7 @@ namespace Titan.DialogStates
         {
             DateTime DTnow = DateTime.Now;
 
-            if (PlayerManager.Instance.CurrentPlayer.LastUpsaleOfferShownDateTime != 0)
+            if (PlayerManager.Instance.CurrentPlayer.LastUpsaleOfferShownDateTime != 0 || PlayerManager.Instance.CurrentPlayer.IsPayingUser)
             {
                 DateTime DTlastUpsaleShown = DateTime.FromBinary(PlayerManager.Instance.CurrentPlayer.LastUpsaleOfferShownDateTime);
                 long passed_min = (long)(DTnow - DTlastUpsaleShown).TotalMinutes;

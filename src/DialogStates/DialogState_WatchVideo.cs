@@ -293,6 +293,7 @@ namespace Titan.DialogStates
         }
         public static void OnVideoAdRewarded()
         {
+            openWatchVideoDialog = true;
             GameManager.Instance.OpenDialog(DialogStateEnum.DialogState_WatchVideo);
 
         }

@@ -86,7 +86,7 @@ namespace Titan.InAppPurchases
 
                 for (int i = 0; i < cachedPurchases.Count; ++i)
                 {
-                    for (int j = 0; j < SkuMap.SkuMapArray.Length; ++j)
+                    if (System.Array.IndexOf(SkuMap.SkuMapArray, cachedPurchases[i].productId) >= 0)
                     {
                         if (IabManager.Instance.SkuToInAppPurchaseContent[cachedPurchases[i].productId].isConsumable)
                         {

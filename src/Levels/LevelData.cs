@@ -102,6 +102,7 @@ namespace Titan.Levels
             highScore = br.ReadInt32();
 
             int countGems = br.ReadInt32();
+            gemBricksCollected.Clear();
 
             for (int i = 0; i < countGems; i++)
             {

@@ -35,6 +35,7 @@ namespace Titan.Ui
             uiLockLevel.text = LEVEL_ID_TRIGGER.ToString();
 
             Player player = PlayerManager.Instance.CurrentPlayer;
+            GetSerializedData();
             bool canShow = seenCount < maxSeenCount && !player.GetLevelData(LEVEL_ID_TRIGGER).locked;
             return canShow;
         }

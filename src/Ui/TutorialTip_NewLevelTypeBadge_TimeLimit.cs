@@ -14,11 +14,17 @@ namespace Titan.Ui
         Color baseColor;
 
 
+        protected override void Initialize()
+        {
+            if (!isInitialized)
+                baseColor = levelTypeDescriptionText.color;
+            base.Initialize();
+        }
+
         protected override void Show()
         {
             base.Show();
 
-            baseColor = levelTypeDescriptionText.color;
             levelTypeDescriptionText.color = newLevelTypeDescriptionColor;
 
         }

@@ -32,7 +32,7 @@ namespace Titan.Ui
         }
 
         protected override void Show() {
-            if (!isInitialized) {
+            if (padControlsAnimatorDefaultStateId == -1) {
                 padControlsAnimatorDefaultStateId = Animator.StringToHash("Default");
             }
             base.Show();

@@ -1,0 +1,98 @@
+/*
+ * Facebook and Firebase as the game uses them: connecting from Settings gives the gems once and makes
+ * the player's database record; a life sent by a friend is accepted from the inbox; a friend's max
+ * level goes through the database and back; a remote config value changes the game after the fetch.
+ */
+using System.IO;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
+using Titan.Managers;
+using Xunit;
+
+namespace Titan.Tests
+{
+	public class FacebookFirebaseTests
+	{
+		static readonly string[] Intro = { "wait 3", "tap btn_introNext1", "tap btn_introNext2", "tap btn_introNext3", "wait 1" };
+
+		[Fact]
+		public void ConnectingFacebookGivesTenGemsOnceAndMakesTheDatabaseRecord()
+		{
+			Phone phone = new Phone();
+			phone.Run(Intro);
+			string output = phone.Run("wait 3", "tap options", "tap btn_FacebookConnect", "wait 1", "screen",
+				"tap btn_continue", "tap btn_FacebookConnect", "wait 1", "tap btn_FacebookConnect", "wait 1", "screen");
+			string[] screens = output.Split("state: ");
+			Assert.Contains("dialog: DialogState_FacebookConnectSuccessful", screens[1]);
+			Assert.Contains("txt_secondaryCurrency \"30\"", screens[1]);
+			Assert.Contains("txt_secondaryCurrency \"30\"", screens[2]);
+			Assert.Contains("event signin_facebook", phone.File("firebase_analytics.log"));
+
+			string me = JsonNode.Parse(phone.File("facebook_graph.json"))["device_user"].GetValue<string>();
+			JsonNode record = JsonNode.Parse(phone.File("firebase_database.json"))["users"][me];
+			Assert.False(string.IsNullOrEmpty(record["firebase_id"].GetValue<string>()));
+			Assert.Equal(0, record["level_max"].GetValue<int>());
+		}
+
+		[Fact]
+		public void ALifeSentByAFriendIsAcceptedFromTheInbox()
+		{
+			Phone phone = new Phone();
+			phone.Run(Intro);
+			phone.Run("wait 3", "tap options", "tap btn_FacebookConnect", "wait 1");
+			/* Two players write to the graph: a friend sends a life, a stranger too. */
+			string graphFile = Path.Combine(phone.SaveFolder, "facebook_graph.json");
+			JsonNode graph = JsonNode.Parse(File.ReadAllText(graphFile));
+			string me = graph["device_user"].GetValue<string>();
+			graph["users"]["300001"] = new JsonObject { ["first_name"] = "Ann", ["friends"] = new JsonArray(me) };
+			graph["users"]["300002"] = new JsonObject { ["first_name"] = "Bob", ["friends"] = new JsonArray() };
+			graph["requests"].AsArray().Add(new JsonObject { ["id"] = "9_" + me, ["from"] = "300001", ["to"] = me, ["data"] = "1" });
+			graph["requests"].AsArray().Add(new JsonObject { ["id"] = "10_" + me, ["from"] = "300002", ["to"] = me, ["data"] = "1" });
+			File.WriteAllText(graphFile, graph.ToJsonString());
+
+			string output = phone.Run("wait 3", "tap GameManager/DebugManager/debugMenuTemplateActionButton(Clone)#3", "wait 1", "screen",
+				"tap inbox", "wait 1", "screen", "tap btn_Action", "wait 1", "screen");
+			string[] screens = output.Split("state: ");
+			Assert.Contains("inboxBadgeText \"1\"", screens[1]);
+			Assert.Contains("energyText \"0 / 5\"", screens[1]);
+			Assert.Contains("txt_name \"Ann\"", screens[2]);
+			Assert.DoesNotContain("Bob", screens[2]);
+			Assert.Contains("energyText \"1 / 5\"", screens[3]);
+			Assert.Empty(JsonNode.Parse(phone.File("facebook_graph.json"))["requests"].AsArray());
+		}
+
+		[Fact]
+		public void RemoteConfigValuesChangeTheGameAfterTheFetch()
+		{
+			Phone phone = new Phone();
+			Directory.CreateDirectory(phone.SaveFolder);
+			File.WriteAllText(Path.Combine(phone.SaveFolder, "remote_config.json"), "{\"max_lives\":8}");
+			phone.Run(Intro);
+			Assert.Contains("energyText \"8 / 8\"", phone.Run("wait 3", "screen"));
+		}
+	}
+
+	[Collection("engine")]
+	public class FirebaseDatabaseTests
+	{
+		[Fact]
+		public async Task AFriendsMaxLevelIsStoredAndReadBackAsTheGameReadsIt()
+		{
+			Assert.NotNull(Scene.Game);
+			FirebaseRealtimeDatabaseManager database = FirebaseRealtimeDatabaseManager.Instance;
+			string friend = "test-" + Path.GetRandomFileName();
+			int level = 0, missing = 0;
+			using (CountdownEvent read = new CountdownEvent(2))
+			{
+				database.SetUserMaxLevel(friend, 7);
+				database.GetUserMaxLevel(friend, value => { level = value; read.Signal(); });
+				database.GetUserStars(friend, value => { missing = value; read.Signal(); });
+				Assert.True(read.Wait(5000));
+			}
+			Assert.Equal(7, level);
+			Assert.Equal(-1, missing);
+			await Firebase.Database.FirebaseDatabase.DefaultInstance.RootReference.Child("users").Child(friend).SetValueAsync(null);
+		}
+	}
+}
