@@ -264,11 +264,11 @@ namespace Titan.Match
 
                 Managers.LevelManager.Instance.MatchStatTracker.OnBrickDestroyed(this);
 
-                matchLogicController.ComboController.AddCombo(type, brickValue);
+                matchLogicController.ComboController.AddCombo(type, BrickValue);
 
                 Vector3 worldPos = GameStates.MatchGameState.Instance.LogicController.GameCamera.WorldToScreenPoint(transform.position);
                 worldPos = GameStates.MatchGameState.Instance.UiController.UiCamera.ScreenToWorldPoint(worldPos);
-                matchLogicController.ScoreController.StartNewScoreAnimation(worldPos, brickValue);
+                matchLogicController.ScoreController.StartNewScoreAnimation(worldPos, BrickValue);
 
                 brickPool.Put(this, false);
                 level.Bricks[brickIndex] = null;

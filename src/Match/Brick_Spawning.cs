@@ -146,7 +146,7 @@ namespace Titan.Match
                 currentLevel.Bricks[currentIndex] = brickReference;
                 currentLevel.NumberOfDestroyableBricks++;
 
-                if (brickReference.BrickRow > (BrickPool.Instance.HighestBrickRow))
+                if (brickReference.BrickRow < (BrickPool.Instance.HighestBrickRow))
                     BrickPool.Instance.SetHighestBrickTop();
             }
         } // SpawnBricksAround
@@ -179,7 +179,7 @@ namespace Titan.Match
                 currentLevel.Bricks[emptyIndex] = brickReference;
                 currentLevel.NumberOfDestroyableBricks++;
 
-                if (brickReference.BrickRow > (BrickPool.Instance.HighestBrickRow))
+                if (brickReference.BrickRow < (BrickPool.Instance.HighestBrickRow))
                     BrickPool.Instance.SetHighestBrickTop();
             }
         } // SpawnBrick

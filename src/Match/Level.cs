@@ -345,6 +345,7 @@ namespace Titan.Match
         public void SetLevelBackgroundTextureAndColor( Material material, Color color )
         {
             material.SetTexture( levelBackgroundTexture_propId, levelBackground );
+            material.SetColor( Shader.PropertyToID( "_Color" ), color );
         }
 
         public void DisplayLevel()

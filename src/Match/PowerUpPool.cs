@@ -275,7 +275,7 @@ namespace Titan.Match
             while (powerUpsIterationNode != null)
             {
                 powerUpsIterationNodeNext = powerUpsIterationNode.Previous;
-                Put(powerUpsIterationNode.Value);
+                if (powerUpsIterationNode.Value is LevelGoal) Put(powerUpsIterationNode.Value); else powerUpsIterationNode.Value.PowerUp_Deactivate();
                 powerUpsIterationNode = powerUpsIterationNodeNext;
             }
 

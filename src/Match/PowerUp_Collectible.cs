@@ -12,7 +12,7 @@ namespace Titan.Match
 
 		protected override void PowerUp_OnActivate(LinkedList<Ball> balls)
 		{
-			PowerUp_OnActivateFinish();
+			base.PowerUp_OnActivateFinish();
 			PowerUpPool.Instance.CollectPowerUp(this);
 		}
 

@@ -118,7 +118,7 @@ namespace Titan.Match
 		protected override void OnPowerUp_Deactivate()
 		{
 			base.OnPowerUp_Deactivate();
-			fasterBalls = null;
+			if (fasterBalls == this) fasterBalls = null;
 		}
 
 		public void HandleAnotherPowerUp()

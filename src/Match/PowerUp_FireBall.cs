@@ -60,7 +60,7 @@ namespace Titan.Match
 			byte upgradeLevelIndex = PlayerManager.Instance.CurrentPlayer.GetPowerUpUpgradeLevel(type);
 			timeRemaining = baseDuration + upgradeLevelValues[upgradeLevelIndex];
 
-			fireBallPS = Instantiate(fireBallPS);
+			if (fireBallPS.transform.parent != transform) fireBallPS = Instantiate(fireBallPS);
 			fireBallPS.transform.SetParent(transform, false);
 		}
 

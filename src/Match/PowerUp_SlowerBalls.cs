@@ -118,6 +118,11 @@ namespace Titan.Match
             }
         }
 
+        protected override void OnPowerUp_Deactivate()
+        {
+            if (slowerBalls == this) slowerBalls = null;
+        }
+
         public void HandleAnotherPowerUp()
         {
             if (timer > duration - BREAKOUT_ACCELERATE_TIME)

@@ -38,16 +38,14 @@ namespace Titan.Misc
 			{
 				isCameraShakingX = true;
 				shakeNormalizedTime.x = 0;
-				shakeStrength.x = strengthX;
+				shakeStrength.x = strengthX * shakeStrengthMultiplier.x;
 			}
 			if (strengthY != 0)
 			{
 				isCameraShakingY = true;
 				shakeNormalizedTime.y = 0;
-				shakeStrength.y = strengthY;
+				shakeStrength.y = strengthY * shakeStrengthMultiplier.y;
 			}
-
-			shakeStrength.Scale (shakeStrengthMultiplier);
 		}
 
 		private void Update()

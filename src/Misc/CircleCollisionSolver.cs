@@ -2325,8 +2325,7 @@ namespace Titan.Misc
 																dotCircleToCornerAndDirection * dotCircleToCornerAndDirection : float.MaxValue;
 
 			// Calculate the final distance only if the corner is close enough to the path to be hit
-			dist = dist <= radiusSqr ? dotCircleToCornerAndDirection : float.MaxValue;
-			dist -= Mathf.Sqrt(radiusSqr - dist);
+			dist = dist <= radiusSqr ? dotCircleToCornerAndDirection - Mathf.Sqrt(radiusSqr - dist) : float.MaxValue;
 			return dist;
 		}
 
