@@ -96,19 +96,14 @@ public static class Program
 					return;
 				}
 				Console.WriteLine("tap " + Hierarchy().First(h => h.go == button.gameObject).path);
-				PointerEventData data = new PointerEventData(EventSystem.current) { pointerId = 0, position = button.transform.position };
-				EventSystem.pointerTarget = button.gameObject;
 				try
 				{
-					button.OnPointerDown(data);
-					button.OnPointerUp(data);
-					button.OnPointerClick(data);
+					Press(button);
 				}
 				catch (Exception e)
 				{
 					Debug.LogException(e);
 				}
-				EventSystem.pointerTarget = null;
 				Frame();
 				break;
 			case "touch":
@@ -142,6 +137,23 @@ public static class Program
 			default:
 				Console.Error.WriteLine("unknown command: " + command + " (tap NAME|PATH, touch X Y, move X Y, release, back, wait SECONDS, pause, resume, screen)");
 				break;
+		}
+	}
+
+	/* A finger on the button: pointer down, up and click through the EventSystem. */
+	public static void Press(Button button)
+	{
+		PointerEventData data = new PointerEventData(EventSystem.current) { pointerId = 0, position = button.transform.position };
+		EventSystem.pointerTarget = button.gameObject;
+		try
+		{
+			button.OnPointerDown(data);
+			button.OnPointerUp(data);
+			button.OnPointerClick(data);
+		}
+		finally
+		{
+			EventSystem.pointerTarget = null;
 		}
 	}
 

@@ -9,7 +9,6 @@ using Titan.GameStates;
 using Titan.Managers;
 using UnityEngine;
 using UnityEngine.Audio;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -21,10 +20,7 @@ namespace Titan.Tests
 		public static void Tap(string name)
 		{
 			Button button = PlayerLoop.RootGameObjects().SelectMany(g => g.GetComponentsInChildren<Button>()).First(b => b.name == name && b.IsInteractable());
-			PointerEventData finger = new PointerEventData(EventSystem.current) { position = button.transform.position };
-			button.OnPointerDown(finger);
-			button.OnPointerUp(finger);
-			button.OnPointerClick(finger);
+			Program.Press(button);
 			Scene.Frames(1);
 		}
 

@@ -9,7 +9,6 @@ using Titan.DialogStates;
 using Titan.Managers;
 using Titan.Ui;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -76,10 +75,7 @@ namespace Titan.Tests
 		static void Tap(string name)
 		{
 			UiButton button = PlayerLoop.RootGameObjects().SelectMany(g => g.GetComponentsInChildren<UiButton>()).First(b => b.name == name);
-			PointerEventData finger = new PointerEventData(EventSystem.current) { position = button.transform.position };
-			button.OnPointerDown(finger);
-			button.OnPointerUp(finger);
-			button.OnPointerClick(finger);
+			Program.Press(button);
 			Scene.Frames(1);
 		}
 

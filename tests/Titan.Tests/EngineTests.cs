@@ -14,7 +14,6 @@ using Titan.DialogStates;
 using Titan.Managers;
 using Titan.Ui;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -53,11 +52,7 @@ namespace Titan.Tests
 					foreach (string name in TutorialTip_MatchIntroStory.IsTutorialInProgress ? new[] { "btn_introNext1", "btn_introNext2", "btn_introNext3" } : new string[0])
 					{
 						Frames(60);
-						Button next = PlayerLoop.RootGameObjects().SelectMany(g => g.GetComponentsInChildren<Button>()).First(b => b.name == name);
-						PointerEventData finger = new PointerEventData(EventSystem.current) { position = next.transform.position };
-						next.OnPointerDown(finger);
-						next.OnPointerUp(finger);
-						next.OnPointerClick(finger);
+						Program.Press(PlayerLoop.RootGameObjects().SelectMany(g => g.GetComponentsInChildren<Button>()).First(b => b.name == name));
 					}
 					Frames(60);
 					startExceptions.AddRange(Exceptions);

@@ -8,7 +8,6 @@ using Titan.GameStates;
 using Titan.Managers;
 using Titan.Match;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -41,12 +40,7 @@ namespace Titan.Tests
 			Button button = PlayerLoop.RootGameObjects().SelectMany(g => g.GetComponentsInChildren<Button>()).FirstOrDefault(b => b.enabled && b.IsInteractable() && named(b.name));
 			if (button == null)
 				return false;
-			PointerEventData data = new PointerEventData(EventSystem.current) { pointerId = 0, position = button.transform.position };
-			EventSystem.pointerTarget = button.gameObject;
-			button.OnPointerDown(data);
-			button.OnPointerUp(data);
-			button.OnPointerClick(data);
-			EventSystem.pointerTarget = null;
+			Program.Press(button);
 			Frames(60);
 			return true;
 		}

@@ -13,7 +13,6 @@ using Titan.Managers;
 using Titan.Match;
 using Titan.Ui;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -27,17 +26,7 @@ namespace Titan.Tests
 		{
 			DialogState top = GameManager.Instance.CurrentDialogState;
 			IEnumerable<GameObject> roots = top != null ? new[] { top.gameObject } : PlayerLoop.RootGameObjects();
-			Tap(roots.SelectMany(g => g.GetComponentsInChildren<Button>()).First(b => b.name == name && b.IsInteractable()));
-		}
-
-		static void Tap(Button button)
-		{
-			PointerEventData finger = new PointerEventData(EventSystem.current) { position = button.transform.position };
-			EventSystem.pointerTarget = button.gameObject;
-			button.OnPointerDown(finger);
-			button.OnPointerUp(finger);
-			button.OnPointerClick(finger);
-			EventSystem.pointerTarget = null;
+			Program.Press(roots.SelectMany(g => g.GetComponentsInChildren<Button>()).First(b => b.name == name && b.IsInteractable()));
 			Scene.Frames(1);
 		}
 
@@ -60,7 +49,8 @@ namespace Titan.Tests
 				if (tip != null)
 				{
 					Input.touches = new Touch[0];
-					Tap(tip);
+					Program.Press(tip);
+					Scene.Frames(1);
 					continue;
 				}
 				bool onPad = Field(mlc, "ballOnPad") != null;
