@@ -25,6 +25,9 @@ static class PluginState
 	internal static T Load<T>(string file) where T : new()
 	{
 		string path = PathOf(file);
+		/* A state that the save folder does not hold yet starts from the one shipped beside the game, if any. */
+		if (!File.Exists(path))
+			path = Path.Combine(AppContext.BaseDirectory, file);
 		return File.Exists(path) ? JsonSerializer.Deserialize<T>(File.ReadAllText(path), options) ?? new T() : new T();
 	}
 

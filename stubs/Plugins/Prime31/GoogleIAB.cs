@@ -1,4 +1,4 @@
-/* Stand-in for Prime31's Google Play billing (GoogleIAB, GoogleIABManager events, GooglePurchase, GoogleSkuInfo): billing is supported; the inventory answers the asked SKUs found in the store catalogue billing_catalogue.json under persistentDataPath (SKU to price and currency) and the owned purchases of billing_purchases.json. No payment is ever taken: a purchase fails as not paid, unless a test sets GoogleIAB.paid. Consuming a purchase never made fails. Events come on the main thread a frame later. */
+/* Stand-in for Prime31's Google Play billing (GoogleIAB, GoogleIABManager events, GooglePurchase, GoogleSkuInfo): billing is supported; the inventory answers the asked SKUs found in the store catalogue billing_catalogue.json under persistentDataPath (SKU to price and currency; the store's catalogue shipped beside the game until then) and the owned purchases of billing_purchases.json. No payment is ever taken: a purchase fails as not paid, unless a test sets GoogleIAB.paid. Consuming a purchase never made fails. Events come on the main thread a frame later. */
 using System;
 using System.Collections.Generic;
 using System.Globalization;
