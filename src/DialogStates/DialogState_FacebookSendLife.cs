@@ -252,20 +252,19 @@ namespace Titan.DialogStates {
 				}
 			}
 			
-			numberOfFriendsSelected = 0;
 			List<string> newUserList = new List<string>();
 			for(int i = 0; i < friendSlots.Count; ++i) {
 				FacebookAskSendLifePlayerSlot slot = friendSlots[i];
 				if(friendsSelected.Contains(slot.FacebookID)) {
 					newUserList.Add(slot.FacebookID);
 					SetUserCheckmark(true, slot);
-					numberOfFriendsSelected++;
 				}
 				else {
 					SetUserCheckmark(false, slot);
 				}
 			}
 			friendsSelected = newUserList;
+			numberOfFriendsSelected = newUserList.Count;
 			
 			SetNumberOfFriendsSelectedText();
 			SetContentSize();

@@ -173,7 +173,7 @@ namespace Titan.Ui
                 for (int i = slotCount - 1; i >= 0; --i)
                 {
                     var fbUser = slots[i].FacebookUser;
-                    if (!fbUsers.Contains(fbUser))
+                    if (!fbUsers.Contains(fbUser) && fbUser != FacebookManager.Instance.CurrentUser)
                     {
                         players.Remove(fbUser);
                         Destroy(slots[i].gameObject);

@@ -303,7 +303,7 @@ namespace Titan.Ui
                 break;
 
                 case 3:
-                   ContinueToPadControls();
+                   RunOutro();
                 break;
             }
         }
