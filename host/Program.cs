@@ -25,6 +25,7 @@ public static class Program
 				case "--save": Application.persistentDataPath = Path.GetFullPath(value); i++; break;
 				case "--version": Application.version = value; i++; break;
 				case "--release": Debug.isDebugBuild = false; break;
+				case "--language" when Enum.TryParse(value, out SystemLanguage language): Application.systemLanguage = language; i++; break;
 				case "--screen":
 					string[] size = value.Split('x');
 					Screen.width = int.Parse(size[0]);
@@ -32,7 +33,7 @@ public static class Program
 					i++;
 					break;
 				default:
-					Console.Error.WriteLine("usage: Host [--save DIR] [--screen WxH] [--version V] [--release]");
+					Console.Error.WriteLine("usage: Host [--save DIR] [--screen WxH] [--version V] [--release] [--language NAME]");
 					return 2;
 			}
 		}
