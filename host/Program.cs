@@ -77,10 +77,8 @@ public static class Program
 		sounds.gemAO = Resources.Load<AudioObject>("Audio/Gem");
 		sounds.buttonSound_Low = Resources.Load<AudioObject>("Audio/ButtonLow");
 		sounds.buttonSound_High = Resources.Load<AudioObject>("Audio/ButtonHigh");
-		/* On its own child: in a release build its Awake switches its object off. */
-		GameObject debug = new GameObject("DebugManager");
-		debug.transform.SetParent(managers.transform, false);
-		debug.AddComponent<DebugManager>();
+		/* On its own child, made from its data: in a release build its Awake switches its object off. */
+		UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Managers/DebugManager"), managers.transform).name = "DebugManager";
 		managers.AddComponent<VisualEffectManager>();
 		managers.AddComponent<GameManager>();
 	}

@@ -392,13 +392,13 @@ namespace Titan.DialogStates
         {
             int currentEnergy = PlayerManager.Instance.CurrentPlayer.Energy;
             
-            if (sendAllLivesSlots != null && sendAllLivesSlots.Count > 0)
+            if (sendAllLivesRequests != null && sendAllLivesRequests.Count > 0)
             {
                 return;
             }
 
-            if (sendAllLivesSlots == null)
-                sendAllLivesSlots = new List<FacebookInboxPlayerSlot>(playerSlots.Count);
+            if (sendAllLivesRequests == null)
+                sendAllLivesRequests = new List<FacebookUserRequest>(playerSlots.Count);
 
             if (sendAllLivesUserIds == null)
                 sendAllLivesUserIds = new List<string>(playerSlots.Count);
@@ -425,7 +425,7 @@ namespace Titan.DialogStates
                 if (currentSlot.RequestType == FacebookRequestType.requestLife)
                 {
                     sendAllLivesUserIds.Add(currentSlot.Request.UserId);
-                    sendAllLivesSlots.Add(currentSlot);
+                    sendAllLivesRequests.Add(currentSlot.Request);
 
                     continue;
                 }
@@ -446,23 +446,23 @@ namespace Titan.DialogStates
                 FacebookManager.Instance.SendLife(sendAllLivesUserIds, OnAllLivesSent);
         }
 
-        List<FacebookInboxPlayerSlot> sendAllLivesSlots;
+        List<FacebookUserRequest> sendAllLivesRequests;
         List<string> sendAllLivesUserIds;
 
         public void OnAllLivesSent(IAppRequestResult result)
         {
             if (string.IsNullOrEmpty(result.Error) && !result.Cancelled)
             {
-                for (int i = 0; i < sendAllLivesSlots.Count; i++)
+                for (int i = 0; i < sendAllLivesRequests.Count; i++)
                 {
-                    sendAllLivesSlots[i].Request.DeleteRequest(sendAllLivesSlots[i].Request.OnRequestDeleted);
-                    FacebookManager.Instance.DeleteAppRequestFromList(sendAllLivesSlots[i].Request);
+                    sendAllLivesRequests[i].DeleteRequest(sendAllLivesRequests[i].OnRequestDeleted);
+                    FacebookManager.Instance.DeleteAppRequestFromList(sendAllLivesRequests[i]);
                 }
 
                 RefreshFacebookFriends();
             }
 
-            sendAllLivesSlots.Clear();
+            sendAllLivesRequests.Clear();
             sendAllLivesUserIds.Clear();
         }
     }

@@ -488,17 +488,6 @@ namespace Titan.DialogStates
 
                         var playerData = PlayerManager.Instance.CurrentPlayer.GetLevelData(LevelManager.Instance.CurrentLevelId);
 
-                        //is this a "played at least once" (skip unlocked levels
-                        if(!playerData.analytics_levelVisited)
-                        {
-                            //visited by certain player
-                            playerData.analytics_levelVisited = true;
-                            AnalyticsManager.Instance.Log_level_started_unique(LevelManager.Instance.CurrentLevelId);
-
-                            //save that now//as early as files needed to resend analytics message
-                            GameManager.Instance.SaveGame();
-                        }
-
                         Match.Level currentLevel = LevelManager.Instance.CurrentLevel;
                         Match.LevelType currentLevelType = currentLevel.LevelType;
                         if (currentLevelType == Match.LevelType.TimeLimit)
@@ -531,6 +520,17 @@ namespace Titan.DialogStates
                             case 51: mlc.TutorialTip_NewBrickType_Spawning.TryShow(); break;
                             case 107: mlc.TutorialTip_NewBrickType_Unbreakable.TryShow(); break;
                             case 251: mlc.TutorialTip_NewBrickType_BorderPortal.TryShow(); break;
+                        }
+
+                        //is this a "played at least once" (skip unlocked levels
+                        if(!playerData.analytics_levelVisited)
+                        {
+                            //visited by certain player
+                            playerData.analytics_levelVisited = true;
+                            AnalyticsManager.Instance.Log_level_started_unique(LevelManager.Instance.CurrentLevelId);
+
+                            //save that now//as early as files needed to resend analytics message
+                            GameManager.Instance.SaveGame();
                         }
 
                         //play match music

@@ -1,7 +1,7 @@
 /*
  * Brings players back: on Home and on resume it opens the welcome-back reward after a long absence,
- * else the daily reward once per calendar day; when the app is left it schedules the three
- * re-engagement notifications (the last one announces the welcome-back reward).
+ * else the daily reward once per calendar day while the remote daily_reward_enabled is on; when the app
+ * is left it schedules the three re-engagement notifications (the last one announces the welcome-back reward).
  */
 using System;
 using Titan.Managers;
@@ -29,7 +29,7 @@ namespace Titan.Retention
 				return true;
 			}
 
-			if (DateTime.FromBinary(player.PreviousDailyRewardCollectionTime).Date < DateTime.Now.Date)
+			if (RemoteConfig.Instance.values.daily_reward_enabled != 0 && DateTime.FromBinary(player.PreviousDailyRewardCollectionTime).Date < DateTime.Now.Date)
 			{
 				player.PreviousDailyRewardCollectionTime = DateTime.Now.ToBinary();
 				gameManager.SaveGame();

@@ -22,15 +22,8 @@ namespace Titan.Tests
 			Phone phone = new Phone();
 			phone.Run("wait 2");
 			if (unlocked)
-				phone.Run("wait 3", "tap GameManager/DebugManager/debugMenuTemplateActionButton(Clone)", "wait 1");
+				phone.Run("wait 3", "tap debugMenuButton", "tap GameManager/DebugManager/debugMenuPanel/debugMenuTemplateActionButton(Clone)", "wait 1");
 			return phone;
-		}
-
-		/* A purchase the store holds from an earlier session, found when billing starts. */
-		static void LeftoverPurchase(Phone phone, string sku)
-		{
-			File.WriteAllText(Path.Combine(phone.SaveFolder, "billing_catalogue.json"), "{\"currency_secondary_1\":{\"price\":0.99,\"currency\":\"EUR\"},\"bundle_1_a\":{\"price\":2.99,\"currency\":\"EUR\"}}");
-			File.WriteAllText(Path.Combine(phone.SaveFolder, "billing_purchases.json"), "[{\"productId\":\"" + sku + "\",\"developerPayload\":\"x\",\"purchaseState\":0}]");
 		}
 
 		[Fact]
@@ -49,23 +42,13 @@ namespace Titan.Tests
 		}
 
 		[Fact]
-		public void ALeftoverPurchaseIsCreditedAndConsumedOnce()
+		public void TheSeenBreakoutQuestsTipLeavesTheQuestsInTheirDialog()
 		{
-			Phone phone = Started(false);
-			LeftoverPurchase(phone, "currency_secondary_1");
-			string screen = phone.Run("wait 3", "screen");
-			Assert.Contains("txt_gemAmount \"x 10\"", screen);
-			Assert.Contains("txt_secondaryCurrency \"30\"", screen);
-			Assert.DoesNotContain("OnConsumePurchaseFailedEvent", phone.File("firebase_analytics.log"));
-		}
-
-		[Fact]
-		public void APayingUsersFirstTapOnGemPackOneStartsThePurchase()
-		{
-			Phone phone = Started(false);
-			LeftoverPurchase(phone, "bundle_1_a");
-			string screen = phone.Run("wait 3", "tap btn_secondaryCurrency", "wait 1", "tap btn_option1", "wait 2", "screen");
-			Assert.Contains("dialog: DialogState_TransactionFailed", screen);
+			Phone phone = Started(true);
+			phone.Run("wait 3", "tap btn_ok", "wait 1", "tap endlessBreakoutMode", "wait 2", "tap btn_tipNext", "wait 2", "tap btn_tipDone", "wait 1");
+			string screen = phone.Run("wait 3", "tap btn_ok", "wait 1", "tap endlessBreakoutMode", "wait 2", "screen");
+			Assert.Contains("dialog: DialogState_Breakout_PreMatch", screen);
+			Assert.Contains("DialogState_Breakout_PreMatch(Clone)/quests/questSlot1/q1_description", screen);
 		}
 	}
 
@@ -77,6 +60,66 @@ namespace Titan.Tests
 			UiButton button = PlayerLoop.RootGameObjects().SelectMany(g => g.GetComponentsInChildren<UiButton>()).First(b => b.name == name);
 			Program.Press(button);
 			Scene.Frames(1);
+		}
+
+		/* A purchase the store holds from an earlier session: paid (the test pays it) while the game heard no
+		   answer, as when the app closed first; then found as billing starts, by the inventory query and the
+		   start's consume of unconsumed purchases. */
+		static void LeftoverPurchase(string sku)
+		{
+			FieldInfo answer = typeof(Prime31.GoogleIABManager).GetField("purchaseSucceededEvent", BindingFlags.NonPublic | BindingFlags.Static);
+			object listeners = answer.GetValue(null);
+			answer.SetValue(null, null);
+			Prime31.GoogleIAB.paid = true;
+			try
+			{
+				Prime31.GoogleIAB.purchaseProduct(sku, "x");
+				Scene.Frames(2);
+			}
+			finally
+			{
+				answer.SetValue(null, listeners);
+				Prime31.GoogleIAB.paid = false;
+			}
+			Prime31.GoogleIAB.queryInventory(SkuMap.SkuMapArray);
+			Scene.Frames(2);
+			IabManager.Instance.TryToConsumeUnconsumedProducts();
+			Scene.Frames(4);
+		}
+
+		[Fact]
+		public void ALeftoverPurchaseIsCreditedAndConsumedOnce()
+		{
+			GameManager game = Scene.AtHome();
+			long gems = PlayerManager.Instance.CurrentPlayer.SecondaryCurrency;
+			string log = Path.Combine(Application.persistentDataPath, "firebase_analytics.log");
+			int logged = File.ReadAllText(log).Length;
+			LeftoverPurchase(SkuMap.CURRENCY_SECONDARY_1);
+			Assert.IsType<DialogState_PurchaseComplete>(game.CurrentDialogState);
+			Assert.Equal(gems + 10, PlayerManager.Instance.CurrentPlayer.SecondaryCurrency);
+			Assert.DoesNotContain("OnConsumePurchaseFailedEvent", File.ReadAllText(log).Substring(logged));
+			Scene.AtHome();
+		}
+
+		[Fact]
+		public void APayingUsersFirstTapOnGemPackOneStartsThePurchase()
+		{
+			GameManager game = Scene.AtHome();
+			try
+			{
+				LeftoverPurchase(SkuMap.BUNDLE_1_A);
+				Assert.True(PlayerManager.Instance.CurrentPlayer.IsPayingUser);
+				game.OpenDialog(DialogStateEnum.DialogState_GemShop);
+				Scene.Frames(2);
+				Tap("btn_option1");
+				Scene.Frames(4);
+				Assert.IsType<DialogState_TransactionFailed>(game.CurrentDialogState);
+			}
+			finally
+			{
+				PlayerManager.Instance.CurrentPlayer.IsPayingUser = false;
+				Scene.AtHome();
+			}
 		}
 
 		/* The game saved and its copy loaded back over the running game, as a downloaded cloud save is. */
@@ -128,10 +171,10 @@ namespace Titan.Tests
 		}
 
 		[Fact]
-		public void ASeenTimeLimitBadgeLeavesTheObjectiveTextVisible()
+		public void ASeenStarHuntBadgeLeavesTheObjectiveTextVisible()
 		{
 			Scene.AtHome();
-			PlayerManager.Instance.CurrentPlayer.SetTutorialTipData((int)TutorialTip.TutorialTipType.NewLevelTypeBadge_TimeLimit, 1);
+			PlayerManager.Instance.CurrentPlayer.SetTutorialTipData((int)TutorialTip.TutorialTipType.NewLevelTypeBadge_StarHunt, 1);
 			LevelManager.Instance.LoadLevel(9);
 			Scene.Frames(2);
 			Assert.Equal(1f, GameManager.Instance.CurrentDialogState.GetComponentsInChildren<Text>().Single(t => t.name == "txt_levelObjective").color.a);

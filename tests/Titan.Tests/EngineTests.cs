@@ -65,6 +65,9 @@ namespace Titan.Tests
 		static void Make()
 		{
 			Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "titan-tests", Path.GetRandomFileName());
+			/* The remote config switches the daily reward on. */
+			Directory.CreateDirectory(Application.persistentDataPath);
+			File.WriteAllText(Path.Combine(Application.persistentDataPath, "remote_config.json"), "{\"daily_reward_enabled\":1}");
 			Program.MakeFirstScene();
 		}
 

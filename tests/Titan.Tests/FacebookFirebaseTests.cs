@@ -1,7 +1,8 @@
 /*
  * Facebook and Firebase as the game uses them: connecting from Settings gives the gems once and makes
- * the player's database record; a life sent by a friend is accepted from the inbox; a friend's max
- * level goes through the database and back; a remote config value changes the game after the fetch.
+ * the player's database record; a life sent by a friend is accepted from the inbox, and accept-and-send-all
+ * answers a mixed inbox; a friend's max level goes through the database and back; a remote config value
+ * changes the game after the fetch.
  */
 using System.IO;
 using System.Text.Json.Nodes;
@@ -51,7 +52,7 @@ namespace Titan.Tests
 			graph["requests"].AsArray().Add(new JsonObject { ["id"] = "10_" + me, ["from"] = "300002", ["to"] = me, ["data"] = "1" });
 			File.WriteAllText(graphFile, graph.ToJsonString());
 
-			string output = phone.Run("wait 3", "tap GameManager/DebugManager/debugMenuTemplateActionButton(Clone)#3", "wait 1", "screen",
+			string output = phone.Run("wait 3", "tap debugMenuButton", "tap GameManager/DebugManager/debugMenuPanel/debugMenuTemplateActionButton(Clone)#3", "wait 1", "screen",
 				"tap inbox", "wait 1", "screen", "tap btn_Action", "wait 1", "screen");
 			string[] screens = output.Split("state: ");
 			Assert.Contains("inboxBadgeText \"1\"", screens[1]);
@@ -60,6 +61,35 @@ namespace Titan.Tests
 			Assert.DoesNotContain("Bob", screens[2]);
 			Assert.Contains("energyText \"1 / 5\"", screens[3]);
 			Assert.Empty(JsonNode.Parse(phone.File("facebook_graph.json"))["requests"].AsArray());
+		}
+
+		[Fact]
+		public void AcceptAndSendAllOnAMixedInboxAnswersEveryRequest()
+		{
+			Phone phone = new Phone();
+			phone.Run(Intro);
+			phone.Run("wait 3", "tap options", "tap btn_FacebookConnect", "wait 1");
+			/* Four friends write to the graph: Ann and Bea send lives, Cyd and Dan ask for one. */
+			string graphFile = Path.Combine(phone.SaveFolder, "facebook_graph.json");
+			JsonNode graph = JsonNode.Parse(File.ReadAllText(graphFile));
+			string me = graph["device_user"].GetValue<string>();
+			foreach ((string id, string name, string data) in new[] { ("300001", "Ann", "1"), ("300003", "Cyd", "0"), ("300002", "Bea", "1"), ("300004", "Dan", "0") })
+			{
+				graph["users"][id] = new JsonObject { ["first_name"] = name, ["friends"] = new JsonArray(me) };
+				graph["requests"].AsArray().Add(new JsonObject { ["id"] = id + "_" + me, ["from"] = id, ["to"] = me, ["data"] = data });
+			}
+			File.WriteAllText(graphFile, graph.ToJsonString());
+
+			string output = phone.Run("wait 3", "tap debugMenuButton", "tap GameManager/DebugManager/debugMenuPanel/debugMenuTemplateActionButton(Clone)#3", "wait 1",
+				"tap inbox", "wait 1", "screen", "tap btn_acceptSendAll", "wait 2", "screen");
+			string[] screens = output.Split("state: ");
+			Assert.Contains("txt_name \"Dan\"", screens[1]);
+			Assert.Contains("energyText \"2 / 5\"", screens[2]);
+			Assert.DoesNotContain("txt_name \"", screens[2]);
+			JsonArray requests = JsonNode.Parse(phone.File("facebook_graph.json"))["requests"].AsArray();
+			Assert.DoesNotContain(requests, r => r["to"].GetValue<string>() == me);
+			Assert.Contains(requests, r => r["to"].GetValue<string>() == "300003");
+			Assert.Contains(requests, r => r["to"].GetValue<string>() == "300004");
 		}
 
 		[Fact]

@@ -75,6 +75,17 @@ namespace Titan.Tests
 		}
 
 		[Fact]
+		public void TheDebugMenuButtonOpensTheMenuAndItsCloseButtonClosesIt()
+		{
+			Phone phone = new Phone();
+			phone.Run("wait 3");
+			string[] screens = Screens(phone.Run("wait 3", "screen", "tap debugMenuButton", "screen", "tap debugMenuCloseButton", "screen"));
+			Assert.DoesNotContain("+1000 coins", screens[0]);
+			Assert.Contains("GameManager/DebugManager/debugMenuPanel/debugMenuTemplateActionButton(Clone)#4/actionText \"+1000 coins\"", screens[1]);
+			Assert.DoesNotContain("+1000 coins", screens[2]);
+		}
+
+		[Fact]
 		public void PauseInAMatchOpensThePauseDialogAndResumeCancelsTheNotificationsItSet()
 		{
 			Phone phone = new Phone();

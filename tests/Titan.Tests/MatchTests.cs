@@ -163,10 +163,10 @@ namespace Titan.Tests
 		}
 
 		[Fact]
-		public void ATimeLimitLevelEndsWhenItsTimeRunsOut()
+		public void AStarHuntLevelEndsWhenItsTimeRunsOut()
 		{
 			Level level = Resources.Load<Level>("Levels/LevelTree/Level-9");
-			Assert.Equal(LevelType.TimeLimit, level.LevelType);
+			Assert.Equal(LevelType.StarHunt, level.LevelType);
 			FieldInfo maxStarTime = typeof(Level).GetField("maxStarTime", BindingFlags.NonPublic | BindingFlags.Instance);
 			float time = level.MaxStarTime;
 			maxStarTime.SetValue(level, 4f);
@@ -182,6 +182,21 @@ namespace Titan.Tests
 			{
 				maxStarTime.SetValue(level, time);
 			}
+			Assert.Empty(Scene.Exceptions);
+		}
+
+		[Fact]
+		public void ANewBrickTypeTipShowsOnTheFirstPlayOfItsLevel()
+		{
+			Player player = PlayerManager.Instance.CurrentPlayer;
+			player.GetLevelData(3).analytics_levelVisited = false;
+			player.SetTutorialTipData((int)TutorialTip.TutorialTipType.NewBrickType_Moving, 0);
+			Thumb.StartLevel(3);
+			Assert.True(Thumb.Match.TutorialTip_NewBrickType_Moving.gameObject.activeSelf);
+			Assert.True(player.GetLevelData(3).analytics_levelVisited);
+
+			Thumb.Tap("btn_newBrickMovingOk");
+			Assert.False(Thumb.Match.TutorialTip_NewBrickType_Moving.gameObject.activeSelf);
 			Assert.Empty(Scene.Exceptions);
 		}
 

@@ -1,7 +1,8 @@
 /*
- * Bringing players back: the daily reward opens on the first Home of a new day, pays and stays shut
- * for the rest of it; after a long absence the welcome-back reward opens on resume and pays 300 coins
- * once; leaving the app schedules the three re-engagement notifications and coming back cancels them.
+ * Bringing players back: while the remote switch is on, the daily reward opens on the first Home of a
+ * new day, pays and stays shut for the rest of it; after a long absence the welcome-back reward opens on
+ * resume and pays 300 coins once; leaving the app schedules the three re-engagement notifications and
+ * coming back cancels them.
  */
 using System;
 using System.IO;
@@ -35,7 +36,7 @@ namespace Titan.Tests
 		}
 
 		[Fact]
-		public void TheDailyRewardOpensOnTheFirstHomeOfANewDayPaysAndStaysShutThatDay()
+		public void TheDailyRewardOpensOnlyWhileSwitchedOnOnTheFirstHomeOfANewDayPaysAndStaysShutThatDay()
 		{
 			GameManager game = Scene.AtHome();
 			Player player = PlayerManager.Instance.CurrentPlayer;
@@ -44,6 +45,11 @@ namespace Titan.Tests
 			long coins = player.PrimaryCurrency, gems = player.SecondaryCurrency;
 			try
 			{
+				RemoteConfig.Instance.values.daily_reward_enabled = 0;
+				BackHome();
+				Assert.Null(game.CurrentDialogState);
+				RemoteConfig.Instance.values.daily_reward_enabled = 1;
+
 				BackHome();
 				Assert.IsType<DialogState_DailyReward>(game.CurrentDialogState);
 				Play.Tap("btn_collect");

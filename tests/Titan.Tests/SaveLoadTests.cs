@@ -149,8 +149,9 @@ namespace Titan.Tests
 		public void ProgressSurvivesARestart()
 		{
 			Phone phone = new Phone();
-			string coins = "GameManager/DebugManager/debugMenuTemplateActionButton(Clone)#4", gems = "GameManager/DebugManager/debugMenuTemplateActionButton(Clone)#5";
-			string first = phone.Run("wait 3", "tap " + coins, "tap " + gems, "screen");
+			phone.Run("wait 3");
+			string coins = "GameManager/DebugManager/debugMenuPanel/debugMenuTemplateActionButton(Clone)#4", gems = "GameManager/DebugManager/debugMenuPanel/debugMenuTemplateActionButton(Clone)#5";
+			string first = phone.Run("wait 3", "tap debugMenuButton", "tap " + coins, "tap " + gems, "screen");
 			Assert.Contains("txt_primaryCurrency \"2 000\"", first);
 			Assert.Contains("txt_secondaryCurrency \"1 020\"", first);
 

@@ -89,7 +89,7 @@ namespace Titan.Tests
 		{
 			Phone phone = new Phone();
 			phone.Run(Intro);
-			string output = phone.Run("wait 3", "tap options", "screen", "tap btn_GameCenter", "wait 1", "screen", "tap GameManager/DebugManager/debugMenuTemplateActionButton(Clone)#4", "wait 1");
+			string output = phone.Run("wait 3", "tap options", "screen", "tap btn_GameCenter", "wait 1", "screen", "tap debugMenuButton", "tap GameManager/DebugManager/debugMenuPanel/debugMenuTemplateActionButton(Clone)#4", "wait 1");
 			string[] screens = output.Split("state: ");
 			Assert.Contains("btn_GameCenter \"Sign in\"", screens[1]);
 			Assert.DoesNotContain("btn_GameCenter \"Sign in\"", screens[2]);

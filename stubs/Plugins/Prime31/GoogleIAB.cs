@@ -1,4 +1,4 @@
-/* Stand-in for Prime31's Google Play billing (GoogleIAB, GoogleIABManager events, GooglePurchase, GoogleSkuInfo): billing is supported; the inventory answers the asked SKUs found in the store catalogue billing_catalogue.json under persistentDataPath (SKU to price and currency; the store's catalogue shipped beside the game until then) and the owned purchases of billing_purchases.json. No payment is ever taken: a purchase fails as not paid, unless a test sets GoogleIAB.paid. Consuming a purchase never made fails. Events come on the main thread a frame later. */
+/* Stand-in for Prime31's Google Play billing (GoogleIAB, GoogleIABManager events, GooglePurchase, GoogleSkuInfo): billing is supported; the inventory answers the asked SKUs found in the store catalogue billing_catalogue.json under persistentDataPath (SKU to price and currency; the store's catalogue shipped beside the game until then) and the purchases owned in this run (kept in memory only, so only a paid purchase makes one). No payment is ever taken: a purchase fails as not paid, unless a test sets GoogleIAB.paid. Consuming a purchase never made fails. Events come on the main thread a frame later. */
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -42,7 +42,8 @@ namespace Prime31
 			public string currency;
 		}
 
-		const string Catalogue = "billing_catalogue.json", Purchases = "billing_purchases.json";
+		const string Catalogue = "billing_catalogue.json";
+		static readonly List<GooglePurchase> owned = new List<GooglePurchase>();
 
 		public static event Action billingSupportedEvent;
 		public static event Action<string> billingNotSupportedEvent;
@@ -59,7 +60,7 @@ namespace Prime31
 		internal static void QueryInventory(string[] skus)
 		{
 			List<GoogleSkuInfo> found;
-			List<GooglePurchase> owned;
+			List<GooglePurchase> ownedNow;
 			lock (PluginState.Sync)
 			{
 				Dictionary<string, CatalogueItem> catalogue = PluginState.Load<Dictionary<string, CatalogueItem>>(Catalogue);
@@ -68,9 +69,9 @@ namespace Prime31
 					productId = sku, priceAmountMicros = (long)Math.Round(catalogue[sku].price * 1000000), priceCurrencyCode = catalogue[sku].currency,
 					price = catalogue[sku].price.ToString("0.00", CultureInfo.InvariantCulture) + " " + catalogue[sku].currency
 				}).ToList();
-				owned = PluginState.Load<List<GooglePurchase>>(Purchases);
+				ownedNow = owned.ToList();
 			}
-			PluginCallbacks.Post(() => queryInventorySucceededEvent?.Invoke(owned, found));
+			PluginCallbacks.Post(() => queryInventorySucceededEvent?.Invoke(ownedNow, found));
 		}
 
 		internal static void Purchase(string sku, string developerPayload, bool paid)
@@ -80,7 +81,6 @@ namespace Prime31
 			GooglePurchase purchase = new GooglePurchase { productId = sku, developerPayload = developerPayload, purchaseState = GooglePurchase.GooglePurchaseState.Purchased };
 			lock (PluginState.Sync)
 			{
-				List<GooglePurchase> owned = PluginState.Load<List<GooglePurchase>>(Purchases);
 				if (!PluginState.Load<Dictionary<string, CatalogueItem>>(Catalogue).ContainsKey(sku))
 					(error, code) = ("Item unavailable: " + sku, 4);
 				else if (owned.Any(p => p.productId == sku))
@@ -90,7 +90,6 @@ namespace Prime31
 				else
 				{
 					owned.Add(purchase);
-					PluginState.Save(Purchases, owned);
 				}
 			}
 			if (error == null)
@@ -104,10 +103,8 @@ namespace Prime31
 			GooglePurchase purchase;
 			lock (PluginState.Sync)
 			{
-				List<GooglePurchase> owned = PluginState.Load<List<GooglePurchase>>(Purchases);
 				purchase = owned.Find(p => p.productId == sku);
 				owned.Remove(purchase);
-				PluginState.Save(Purchases, owned);
 			}
 			if (purchase != null)
 				PluginCallbacks.Post(() => consumePurchaseSucceededEvent?.Invoke(purchase));
