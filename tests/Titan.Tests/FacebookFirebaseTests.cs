@@ -17,6 +17,25 @@ namespace Titan.Tests
 	{
 		static readonly string[] Intro = { "wait 3", "tap btn_introNext1", "tap btn_introNext2", "tap btn_introNext3", "wait 1" };
 
+		/* A phone past its first session, connected to Facebook, with a request to its user from each sender
+		   (a friend of the user or not; data "1" sends a life, "0" asks for one) written to the graph. */
+		static Phone ConnectedWithRequests(out string me, params (string id, string name, bool friend, string data)[] senders)
+		{
+			Phone phone = new Phone();
+			phone.Run(Intro);
+			phone.Run("wait 3", "tap options", "tap btn_FacebookConnect", "wait 1");
+			string graphFile = Path.Combine(phone.SaveFolder, "facebook_graph.json");
+			JsonNode graph = JsonNode.Parse(File.ReadAllText(graphFile));
+			me = graph["device_user"].GetValue<string>();
+			foreach ((string id, string name, bool friend, string data) in senders)
+			{
+				graph["users"][id] = new JsonObject { ["first_name"] = name, ["friends"] = friend ? new JsonArray(me) : new JsonArray() };
+				graph["requests"].AsArray().Add(new JsonObject { ["id"] = id + "_" + me, ["from"] = id, ["to"] = me, ["data"] = data });
+			}
+			File.WriteAllText(graphFile, graph.ToJsonString());
+			return phone;
+		}
+
 		[Fact]
 		public void ConnectingFacebookGivesTenGemsOnceAndMakesTheDatabaseRecord()
 		{
@@ -39,18 +58,8 @@ namespace Titan.Tests
 		[Fact]
 		public void ALifeSentByAFriendIsAcceptedFromTheInbox()
 		{
-			Phone phone = new Phone();
-			phone.Run(Intro);
-			phone.Run("wait 3", "tap options", "tap btn_FacebookConnect", "wait 1");
 			/* Two players write to the graph: a friend sends a life, a stranger too. */
-			string graphFile = Path.Combine(phone.SaveFolder, "facebook_graph.json");
-			JsonNode graph = JsonNode.Parse(File.ReadAllText(graphFile));
-			string me = graph["device_user"].GetValue<string>();
-			graph["users"]["300001"] = new JsonObject { ["first_name"] = "Ann", ["friends"] = new JsonArray(me) };
-			graph["users"]["300002"] = new JsonObject { ["first_name"] = "Bob", ["friends"] = new JsonArray() };
-			graph["requests"].AsArray().Add(new JsonObject { ["id"] = "9_" + me, ["from"] = "300001", ["to"] = me, ["data"] = "1" });
-			graph["requests"].AsArray().Add(new JsonObject { ["id"] = "10_" + me, ["from"] = "300002", ["to"] = me, ["data"] = "1" });
-			File.WriteAllText(graphFile, graph.ToJsonString());
+			Phone phone = ConnectedWithRequests(out _, ("300001", "Ann", true, "1"), ("300002", "Bob", false, "1"));
 
 			string output = phone.Run("wait 3", "tap debugMenuButton", "tap GameManager/DebugManager/debugMenuPanel/debugMenuTemplateActionButton(Clone)#3", "wait 1", "screen",
 				"tap inbox", "wait 1", "screen", "tap btn_Action", "wait 1", "screen");
@@ -66,19 +75,8 @@ namespace Titan.Tests
 		[Fact]
 		public void AcceptAndSendAllOnAMixedInboxAnswersEveryRequest()
 		{
-			Phone phone = new Phone();
-			phone.Run(Intro);
-			phone.Run("wait 3", "tap options", "tap btn_FacebookConnect", "wait 1");
 			/* Four friends write to the graph: Ann and Bea send lives, Cyd and Dan ask for one. */
-			string graphFile = Path.Combine(phone.SaveFolder, "facebook_graph.json");
-			JsonNode graph = JsonNode.Parse(File.ReadAllText(graphFile));
-			string me = graph["device_user"].GetValue<string>();
-			foreach ((string id, string name, string data) in new[] { ("300001", "Ann", "1"), ("300003", "Cyd", "0"), ("300002", "Bea", "1"), ("300004", "Dan", "0") })
-			{
-				graph["users"][id] = new JsonObject { ["first_name"] = name, ["friends"] = new JsonArray(me) };
-				graph["requests"].AsArray().Add(new JsonObject { ["id"] = id + "_" + me, ["from"] = id, ["to"] = me, ["data"] = data });
-			}
-			File.WriteAllText(graphFile, graph.ToJsonString());
+			Phone phone = ConnectedWithRequests(out string me, ("300001", "Ann", true, "1"), ("300003", "Cyd", true, "0"), ("300002", "Bea", true, "1"), ("300004", "Dan", true, "0"));
 
 			string output = phone.Run("wait 3", "tap debugMenuButton", "tap GameManager/DebugManager/debugMenuPanel/debugMenuTemplateActionButton(Clone)#3", "wait 1",
 				"tap inbox", "wait 1", "screen", "tap btn_acceptSendAll", "wait 2", "screen");
