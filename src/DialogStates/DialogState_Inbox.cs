@@ -295,7 +295,7 @@ namespace Titan.DialogStates
             }
 
             //Check if all fb requests are shown, must be done before SetContentSizeAndButtonText because button logic is in that method
-            if (numberOfRequestsShown == FacebookManager.Instance.FacebookRequests.Count)
+            if (numberOfRequestsShown == friends.Count)
             {
                 allRequestsShown = true;
             }
