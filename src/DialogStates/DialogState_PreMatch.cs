@@ -386,6 +386,9 @@ namespace Titan.DialogStates
                             //we dont have any from this type
                             //display bank dialog to buy more                            
                             mlc.BoosterOnPad = PowerUpType.ShootingPad;
+                            mlc.BoosterActive = false;
+                            mlc.ConsumeBooster = false;
+                            activateBooster = false;
 
                             btn_booster1.image.color = boosterUnselected;
                             btn_booster2.image.color = boosterUnselected;
@@ -429,6 +432,9 @@ namespace Titan.DialogStates
                             //we dont have any from this type
                             //display bank dialog to buy more
                             mlc.BoosterOnPad = PowerUpType.WreckingBall;
+                            mlc.BoosterActive = false;
+                            mlc.ConsumeBooster = false;
+                            activateBooster = false;
 
                             btn_booster1.image.color = boosterUnselected;
                             btn_booster2.image.color = boosterUnselected;
@@ -472,6 +478,9 @@ namespace Titan.DialogStates
                             //we dont have any from this type
                             //display bank dialog to buy more
                             mlc.BoosterOnPad = PowerUpType.FireBall;
+                            mlc.BoosterActive = false;
+                            mlc.ConsumeBooster = false;
+                            activateBooster = false;
 
                             btn_booster1.image.color = boosterUnselected;
                             btn_booster2.image.color = boosterUnselected;

@@ -186,6 +186,40 @@ namespace Titan.Tests
 		}
 
 		[Fact]
+		public void AnUnownedBoosterTappedAfterAnOwnedOneLeavesNoBoosterOn()
+		{
+			GameManager game = Scene.AtHome();
+			Player player = PlayerManager.Instance.CurrentPlayer;
+			byte shootingPads = player.BoosterShootingPad, wreckingBalls = player.BoosterWreckingBall;
+			bool locked1 = player.GetLevelData(DialogState_PreMatch.BOOSTER1_UNLOCK_LEVEL).locked, locked2 = player.GetLevelData(DialogState_PreMatch.BOOSTER2_UNLOCK_LEVEL).locked;
+			player.GetLevelData(DialogState_PreMatch.BOOSTER1_UNLOCK_LEVEL).locked = false;
+			player.GetLevelData(DialogState_PreMatch.BOOSTER2_UNLOCK_LEVEL).locked = false;
+			player.BoosterShootingPad = 1;
+			player.BoosterWreckingBall = 0;
+			try
+			{
+				LevelManager.Instance.LoadLevel(2);
+				Scene.Frames(30);
+				Thumb.Tap("btn_booster1");
+				Assert.True(Thumb.Match.BoosterActive);
+				Thumb.Tap("btn_booster2");
+				Assert.IsType<DialogState_BuyBooster>(game.CurrentDialogState);
+				Thumb.Tap("btn_exit");
+				Assert.IsType<DialogState_PreMatch>(game.CurrentDialogState);
+				Assert.False(Thumb.Match.BoosterActive);
+			}
+			finally
+			{
+				player.BoosterShootingPad = shootingPads;
+				player.BoosterWreckingBall = wreckingBalls;
+				player.GetLevelData(DialogState_PreMatch.BOOSTER1_UNLOCK_LEVEL).locked = locked1;
+				player.GetLevelData(DialogState_PreMatch.BOOSTER2_UNLOCK_LEVEL).locked = locked2;
+				Scene.AtHome();
+			}
+			Assert.Empty(Scene.Exceptions);
+		}
+
+		[Fact]
 		public void ANewBrickTypeTipShowsOnTheFirstPlayOfItsLevel()
 		{
 			Player player = PlayerManager.Instance.CurrentPlayer;
