@@ -164,7 +164,7 @@ namespace Titan.DialogStates
             Player player = PlayerManager.Instance.CurrentPlayer;
             DateTime now = DateTime.Today;
             DateTime timeLastRefilled = DateTime.FromBinary(player.PreviousVideoRewardFillTime);
-            bool hasVideosLeft = player.VideosInCurrentBatch > 0;
+            bool hasVideosLeft = player.VideosInCurrentBatch > 0 || ShowWatchVideoButton();
 
             if (!hasVideosLeft)
             {
