@@ -320,13 +320,13 @@ namespace Titan.LevelTree
 					{
 						capsule.ConnectWithNeighbour(activeLevelCapsules[index], true);
 						activeLevelCapsules[index].ConnectWithNeighbour(capsule, false);
-						return;
+						continue;
 					}
 					else if(id - 1 == capsule.LevelId)
 					{
 						capsule.ConnectWithNeighbour(activeLevelCapsules[index], false);
 						activeLevelCapsules[index].ConnectWithNeighbour(capsule, true);
-						return;
+						continue;
 					}
 				}
 			}
