@@ -113,7 +113,7 @@ namespace Titan.Localization
 				LocalizationManager.newLineSeparator = new char[] { '\r', '\n' };
 
 				var localizationKeysAsset = Resources.Load<TextAsset>("Localization/Keys");
-				var splittedKeys = localizationKeysAsset.text.Split(newLineSeparator);
+				var splittedKeys = localizationKeysAsset.text.Replace("\r\n", "\n").Split(newLineSeparator);
 
 				for (int i = 0; i < splittedKeys.Length; i++)
 				{
@@ -143,7 +143,7 @@ namespace Titan.Localization
 			LocalizationManager.currentLanguage = language;
 
 			var localizationAsset = Resources.Load<TextAsset>("Localization/Languages/" + language);
-			var splittedLocalization = localizationAsset.text.Split(newLineSeparator);
+			var splittedLocalization = localizationAsset.text.Replace("\r\n", "\n").Split(newLineSeparator);
 			var keyCount = LocalizationManager.localizationKeys.Count;
 
 			for (int i = 0; i < keyCount; i++)
