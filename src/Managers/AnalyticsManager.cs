@@ -425,7 +425,7 @@ namespace Titan.Managers
 			Parameter[] parameters = new Parameter[]
 			{
 				new Parameter("max_level_id", max_level_id),
-				new Parameter("time_left_min", time_left_sec),
+				new Parameter("time_left_min", time_left_sec / 60),
 			};
 
 			// Uses the same naming scheme as LogStarterPackDialogOpened, with purchased in place
