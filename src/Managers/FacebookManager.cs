@@ -42,6 +42,7 @@ namespace Titan.Managers
         /// unknown senders are kept instead of deleted.
         /// </summary>
         private bool areFriendsLoaded;
+        private bool isFirstFriendsPage;
 
         public List<FacebookUserRequest> FacebookRequests
         {
@@ -279,7 +280,7 @@ namespace Titan.Managers
                 if (result.ResultDictionary.ContainsKey("id") && result.ResultDictionary.ContainsKey("data"))
                 {
                     string userData = result.ResultDictionary["data"] as string;
-                    Dictionary<string, object> fromItem = (Dictionary<string, object>)result.ResultDictionary["from"];
+                    Dictionary<string, object> fromItem = result.ResultDictionary.ContainsKey("from") ? result.ResultDictionary["from"] as Dictionary<string, object> : null;
                     string requestId = result.ResultDictionary["id"] as string;
 
                     if (requestId != null && fromItem != null && fromItem.ContainsKey("id"))
@@ -517,6 +518,7 @@ namespace Titan.Managers
             // Friends and app requests are requested together and both answers arrive later; the
             // areFriendsLoaded check in ProcessAppRequestCallback covers requests that arrive
             // first.
+            isFirstFriendsPage = true;
             FB.API("/me/friends?fields=first_name,id", Facebook.Unity.HttpMethod.GET, GetFriendsCallback);
             GetAllAppRequests();
         }
@@ -537,10 +539,11 @@ namespace Titan.Managers
                         }
 
                         //to make sure this is not cached when we change friends (these flags will stay passive except if execution breaks in the middle of this function)
-                        for(int i = 0; i < facebookFriends.Count; i++)
+                        for(int i = 0; isFirstFriendsPage && i < facebookFriends.Count; i++)
                         {
                             facebookFriends[i].WasRefreshed = false;
                         }
+                        isFirstFriendsPage = false;
 
 
                         // Every friend in the response is found or created and then marked, so
@@ -564,6 +567,15 @@ namespace Titan.Managers
                             user.TryToGetUserStars();
                             user.GetProfileImage();
                             user.WasRefreshed = true;
+                        }
+
+                        Dictionary<string, object> paging = result.ResultDictionary.ContainsKey("paging") ? result.ResultDictionary["paging"] as Dictionary<string, object> : null;
+                        Dictionary<string, object> cursors = paging != null && paging.ContainsKey("next") && paging.ContainsKey("cursors") ? paging["cursors"] as Dictionary<string, object> : null;
+
+                        if (cursors != null && cursors.ContainsKey("after") && cursors["after"] is string)
+                        {
+                            FB.API("/me/friends?fields=first_name,id&after=" + Uri.EscapeDataString((string)cursors["after"]), Facebook.Unity.HttpMethod.GET, GetFriendsCallback);
+                            return;
                         }
 
                         bool removedFriends = false;
