@@ -341,15 +341,15 @@ namespace Titan.Managers
 				}
 				else
 				{
-					OnScoreRefreshCallback(levelId, score);
+					slotCallback(levelId, score);
 				}
 			}
 
 			void OnScoreRefreshCallback(int levelId, int score)
 			{
 				this.score = score;
-				// Stores the result, -1 included, and passes it on; cached and fresh answers take
-				// this same path.
+				// Stores the result, -1 included, and passes it on to the callback of the call
+				// that fetched it.
 				slotCallback(levelId, score);
 			}
 
