@@ -100,6 +100,7 @@ namespace Titan.Managers
 			rootReference.Child("users").Child(facebookUserId).Child("firebase_id").GetValueAsync().ContinueWith(task => {
 				if (task.IsFaulted) 
 				{
+					Debug.LogError("Could not read user record for " + facebookUserId + ": " + task.Exception);
 				}
 				else if (task.IsCompleted) 
 				{
