@@ -178,7 +178,7 @@ namespace Titan.Managers
                 if (isDialogActive == true)
                 {
                     currentDialogState.LateUpdateDialogState();
-                    if (currentDialogState.pausesGameState == true)
+                    if ((isDialogActive == true) && (currentDialogState.pausesGameState == true))
                     {
                         waitOneFrameAfterApplicationUnpaused = false;
                         return;
