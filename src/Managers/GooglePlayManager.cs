@@ -63,7 +63,7 @@ namespace Titan.Managers
         private bool signInFailed;
         /// <summary>
         /// True from the start of a save or load until its final callback. A failed open also
-        /// clears it, but without calling the stored result callback. LoadGame refuses to start
+        /// clears it and reports the failure to the stored result callback. LoadGame refuses to start
         /// while it is set.
         /// </summary>
         private bool isCloudOperationInProgress;
@@ -136,7 +136,10 @@ namespace Titan.Managers
                     }
                 }
 
-                GameManager.Instance.TryToLoadCloudGameAndShowRestoreDialog(true);
+                if (GameManager.Instance != null)
+                {
+                    GameManager.Instance.TryToLoadCloudGameAndShowRestoreDialog(true);
+                }
             }
 
             // Written on every result, so a success clears an earlier failure and a failure
@@ -351,6 +354,10 @@ namespace Titan.Managers
             {
                 //clear the flag
                 isCloudOperationInProgress = false;
+                if (writeSaveGameResultCallback != null)
+                {
+                    writeSaveGameResultCallback(false);
+                }
             }
         }
 
@@ -370,6 +377,10 @@ namespace Titan.Managers
             {
                 //clear the flag
                 isCloudOperationInProgress = false;
+                if (loadSaveGameResultCallback != null)
+                {
+                    loadSaveGameResultCallback(null);
+                }
             }
         }
 
