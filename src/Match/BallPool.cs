@@ -33,6 +33,7 @@ namespace Titan.Match {
                 stack = new Stack<Ball>();
                 PrefillPool();
             } else if (currentPadSkin != padSkin) {
+                ClearActiveBalls();
                 ClearPool();
                 currentPadSkin = padSkin;
                 prefab = padSkin.ball;
