@@ -133,7 +133,7 @@ namespace Titan.Match
 				RefillIndicesAvailable(bucket);
 				int lastLevelInThisBucket = availableLevelIndicesForTargetBucket.IndexOf(lastUsedLevelIdInBucket[bucket - 1]);
 				int selectedId = 0;
-				if (lastLevelInThisBucket == 0)
+				if (lastLevelInThisBucket == 0 && availableLevelIndicesForTargetBucket.Count > 1)
 				{
 					selectedId = 1;
 				}
