@@ -399,7 +399,7 @@ namespace Titan.Match
 
                 }
 
-                else if (brickType != BrickType.Dummy)
+                else if (brickType != BrickType.Dummy && brickTypeMaterials[(int) brickType] == null)
 
                 {
 
@@ -753,6 +753,38 @@ namespace Titan.Match
 
                     }
 
+                }
+
+                for (int i = 0; i < brickTypeMaterials.Length; i++)
+                {
+                    var material = brickTypeMaterials[i];
+
+                    if (material != null)
+                    {
+                        Destroy(material);
+
+                        // Stronger brick types share one material
+                        for (int j = i; j < brickTypeMaterials.Length; j++)
+                        {
+                            if (brickTypeMaterials[j] == material)
+                            {
+                                brickTypeMaterials[j] = null;
+                            }
+                        }
+                    }
+                }
+
+                if (borderPortalMaterial_Left != null)
+                {
+                    Destroy(borderPortalMaterial_Left);
+                    Destroy(borderPortalMaterial_Right);
+                    Destroy(borderPortalMaterial_LeftWave);
+                    Destroy(borderPortalMaterial_RightWave);
+
+                    borderPortalMaterial_Left = null;
+                    borderPortalMaterial_Right = null;
+                    borderPortalMaterial_LeftWave = null;
+                    borderPortalMaterial_RightWave = null;
                 }
 
             }
