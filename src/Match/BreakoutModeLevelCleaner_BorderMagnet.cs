@@ -248,7 +248,7 @@ namespace Titan.Match
 
 
 
-            if (actualScale.x != finalScale.x && actualScale.y != finalScale.y && actualScale.y != finalScale.y)
+            if (actualScale.x != finalScale.x || actualScale.y != finalScale.y || actualScale.z != finalScale.z)
 
             {
 
