@@ -488,6 +488,13 @@ namespace Titan.Match
             else if (currentBrickTheme != brickTheme)
             {
                 ClearPool();
+                for (int i = 0; i < prefabMaterials.Length; ++i)
+                {
+                    if (prefabMaterials[i] != null)
+                    {
+                        UnityEngine.Object.Destroy(prefabMaterials[i]);
+                    }
+                }
                 currentBrickTheme = brickTheme;
                 InitializeBrickThemePrefabs();
             }
