@@ -32,6 +32,14 @@ namespace Titan.Match
       offset2_PropertyId = Shader.PropertyToID("_Offset2");
     }
 
+    private void OnDestroy()
+    {
+      if(backgroundMaterial != null)
+      {
+        Destroy(backgroundMaterial);
+      }
+    }
+
     public void ApplyBackgroundMaterialToBrickTheme(BrickTheme bt)
     {
       bt.ApplyBackgroundMaterial(backgroundMaterial);
@@ -39,9 +47,9 @@ namespace Titan.Match
 
     public void SetNormalizedOffset(float normalizedOffset)
     {
-      // Set only when the value differs; ProgressToNewBackground clears it, so repeating the same
-      // value does nothing.
-      normalizedOffsetHasChanged = this.normalizedOffset != normalizedOffset;
+      // Set when the value differs and kept until ProgressToNewBackground applies it, so repeating
+      // the same value does not cancel a pending change.
+      normalizedOffsetHasChanged = normalizedOffsetHasChanged || this.normalizedOffset != normalizedOffset;
       this.normalizedOffset = normalizedOffset;
     }
 
