@@ -92,6 +92,7 @@ public class MatchStatTracker
         score = 0;
 		levelsCleared = 0;
 		coinsCollected = 0;
+		gemsCollected = 0;
 
         var level = LevelManager.Instance.CurrentLevel;
         if (level.LevelType == LevelType.BreakOut || level.LevelType == LevelType.Breakout)
