@@ -441,5 +441,11 @@ namespace Titan.Match
         #endregion
 
         protected virtual void OnInitializePad() { }
+
+        private void OnDestroy()
+        {
+            if (powerUpSlotSharedMaterial != null)
+                Destroy(powerUpSlotSharedMaterial);
+        }
     }
 }
