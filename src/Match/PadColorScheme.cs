@@ -70,8 +70,8 @@ namespace Titan.Match
         {
             if (!isInitialized)
             {
-                padMaterialInstance = Instantiate(padMaterial);
-                projectileMaterialInstance = Instantiate(projectileMaterial);
+                if (padMaterialInstance == null) padMaterialInstance = Instantiate(padMaterial);
+                if (projectileMaterialInstance == null) projectileMaterialInstance = Instantiate(projectileMaterial);
                 OnInitialize();
                 isInitialized = true;
             }
