@@ -47,8 +47,8 @@ namespace Titan.Match
             pistonRight.localPosition = new Vector3(NORMAL_PISTON_OFFSET, 0, 0);
 
             boosterRotation_animPropId = Animator.StringToHash("BoosterRotation");
-            boosterRotationWeight = 0.5f;
-            padAnimator.SetFloat(boosterRotation_animPropId, boosterRotationWeight);
+            boosterRotationWeight = 0f;
+            padAnimator.SetFloat(boosterRotation_animPropId, boosterRotationWeight * 0.5f + 0.5f);
 
             pistonLeftSpriteRenderer.sprite = extendedPadNormalSprite;
             pistonRightSpriteRenderer.sprite = extendedPadNormalSprite;
