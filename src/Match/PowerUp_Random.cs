@@ -54,7 +54,7 @@ namespace Titan.Match
 			
 
 			int index = 0;
-			for (var randomValue = Random.value; index < selectedPowerUpsTotal && randomValue > normalizedPowerupProbabilityList[index]; index ++) { }
+			for (var randomValue = Random.value; index < selectedPowerUpsTotal - 1 && randomValue > normalizedPowerupProbabilityList[index]; index ++) { }
 				
 			return index;
 		}
