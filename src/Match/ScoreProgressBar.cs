@@ -121,20 +121,23 @@ namespace Titan.Match
             maxTime = level.MaxStarTime;
             endCapAreaWidth = endCapArea.sizeDelta.x;
 
-            progressBarMaterial = Instantiate(progressBar.material);
-            progressBar.material = progressBarMaterial;
-            
-            progressBarTimeMaterial = Instantiate(progressBarTime.material);
-            progressBarTime.material = progressBarTimeMaterial;
+            if (progressBarMaterial == null)
+            {
+                progressBarMaterial = Instantiate(progressBar.material);
+                progressBar.material = progressBarMaterial;
 
-            progressBarTimeCriticalMaterial = Instantiate(progressBarTimeCritical.material);
-            progressBarTimeCritical.material = progressBarTimeCriticalMaterial;
+                progressBarTimeMaterial = Instantiate(progressBarTime.material);
+                progressBarTime.material = progressBarTimeMaterial;
 
-            progressBarEndCapFrontMaterial = Instantiate(progressBarEndCapFront.material);
-            progressBarEndCapFront.material = progressBarEndCapFrontMaterial;
+                progressBarTimeCriticalMaterial = Instantiate(progressBarTimeCritical.material);
+                progressBarTimeCritical.material = progressBarTimeCriticalMaterial;
 
-            progressBarEndCapBackMaterial = Instantiate(progressBarEndCapBack.material);
-            progressBarEndCapBack.material = progressBarEndCapBackMaterial;
+                progressBarEndCapFrontMaterial = Instantiate(progressBarEndCapFront.material);
+                progressBarEndCapFront.material = progressBarEndCapFrontMaterial;
+
+                progressBarEndCapBackMaterial = Instantiate(progressBarEndCapBack.material);
+                progressBarEndCapBack.material = progressBarEndCapBackMaterial;
+            }
 
             progressBarEndCapFront.rectTransform.localScale = Vector3.zero;
             progressBarEndCapBack.rectTransform.localScale = Vector3.zero;
