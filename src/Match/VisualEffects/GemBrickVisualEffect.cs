@@ -50,7 +50,7 @@ namespace Titan.Match.VisualEffects
 
 			radiusVector.Normalize ();
 
-			midPos = midPos + (radiusVector * midPos.magnitude * 0.5f);
+			midPos = midPos + (radiusVector * rotatedVector.magnitude * 0.5f);
 
 			animationTime = 0;
 
