@@ -17,7 +17,7 @@ public class NativeCallbackManager
 		{
 			if (instance == null)
 			{
-				instance = new NativeCallbackManager();
+				System.Threading.Interlocked.CompareExchange(ref instance, new NativeCallbackManager(), null);
 			}
 			return instance;
 		}
@@ -63,20 +63,32 @@ public class NativeCallbackManager
 			// execute queued functions
 			if (delegateList.Count > 0)
 			{
-				for (int i = 0; i < delegateList.Count; i++)
+				try
 				{
-					delegateList[i]();
+					for (int i = 0; i < delegateList.Count; i++)
+					{
+						delegateList[i]();
+					}
 				}
-				delegateList.Clear();
+				finally
+				{
+					delegateList.Clear();
+				}
 			}
 			if (delegateList2.Count > 0)
 			{
-				for (int i = 0; i < delegateList2.Count; i++)
+				try
 				{
-					delegateList2[i](delegateList2Params[i]);
+					for (int i = 0; i < delegateList2.Count; i++)
+					{
+						delegateList2[i](delegateList2Params[i]);
+					}
 				}
-				delegateList2.Clear();
-				delegateList2Params.Clear();
+				finally
+				{
+					delegateList2.Clear();
+					delegateList2Params.Clear();
+				}
 			}
 		}
 	}
