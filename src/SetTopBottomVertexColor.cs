@@ -34,6 +34,10 @@ public class SetTopBottomVertexColor : BaseMeshEffect
         }
 
         int vertexCount = vh.currentVertCount;
+        if (vertexCount < 4)
+        {
+            return;
+        }
         UIVertex vertex;
 
         vertex = new UIVertex();
