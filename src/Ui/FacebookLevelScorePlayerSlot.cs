@@ -23,6 +23,7 @@ namespace Titan.Ui
 
         #region Private Variables
         private int fbImage_propertyId;
+        private Material userImageMaterial;
         private int userScoreValue;
         private FacebookUser fbUser;
 
@@ -41,8 +42,17 @@ namespace Titan.Ui
         #region Monobehaviour Methods
         private void Awake()
         {
-            userImage.material = Instantiate(userImage.material);
+            userImageMaterial = Instantiate(userImage.material);
+            userImage.material = userImageMaterial;
             fbImage_propertyId = Shader.PropertyToID("_FBImage");
+        }
+
+        private void OnDestroy()
+        {
+            if (userImageMaterial != null)
+            {
+                Destroy(userImageMaterial);
+            }
         }
         #endregion
 
