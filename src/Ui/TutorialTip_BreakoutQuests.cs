@@ -75,8 +75,11 @@ namespace Titan.Ui
 
             GameManager.Instance.SaveGame();
 
-            questsRoot.SetParent(questsParent, true);
-            questsRoot.SetSiblingIndex(questsSiblingIndex);
+            if (questsParent != null)
+            {
+                questsRoot.SetParent(questsParent, true);
+                questsRoot.SetSiblingIndex(questsSiblingIndex);
+            }
 
             gameObject.SetActive(false);
             characterAnimator.gameObject.SetActive(false);
