@@ -38,7 +38,7 @@ namespace Titan.Ui
 
             gameObject.SetActive(true);
 
-            Vector2 vector = infoPosition.position;
+            Vector2 vector = infoPosition.anchoredPosition;
             vector.y = INFO_POSITION_OFFSET;
             infoPosition.anchoredPosition = vector;
 
