@@ -78,11 +78,11 @@ namespace Titan.Ui
 
                 //GET POS ONLY IF POS INSIDE GIVEN RECT
                 Touch touch = Input.GetTouch(0);
-                // A touch outside swipeDetectionArea leaves inputPos at its last inside value, so
-                // dragging beyond the area freezes the measured point instead of ending the
-                // gesture.
+                // After the touch begins, a position outside swipeDetectionArea leaves inputPos at
+                // its last value, so dragging beyond the area freezes the measured point instead
+                // of ending the gesture.
                 bool isPosInside = RectTransformUtility.RectangleContainsScreenPoint(swipeDetectionArea, touch.position, uiCamera);
-                if (isPosInside) {
+                if (isPosInside || touch.phase == TouchPhase.Began) {
                     inputPos = touch.position;
                 }
 
