@@ -1,5 +1,5 @@
 /*
- * More plain slips of the dialogs and the UI (issue 15), each mended rule shown in the shared in-process scene:
+ * More plain slips of the dialogs and the UI, each mended rule shown in the shared in-process scene:
  * a friend dropped from Facebook while the level leaderboard or the send-life picker is open, and the Back key
  * on the intro story's last part.
  */

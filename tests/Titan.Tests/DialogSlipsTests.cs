@@ -1,5 +1,5 @@
 /*
- * The plain slips of the dialogs, the UI and the managers (issue 15), each mended rule shown through the
+ * The plain slips of the dialogs, the UI and the managers, each mended rule shown through the
  * game's own flow: on a phone (the host with a save of its own) or in the shared in-process scene.
  */
 using System.IO;

@@ -1,5 +1,5 @@
 /*
- * The plain slips of the match code (issue 14), each shown in a running match: the game starts in this
+ * The plain slips of the match code, each shown in a running match: the game starts in this
  * process as the host starts it (a first session opens level 1 after the intro story), and the match's
  * own objects are then driven through the game's methods, a frame at a time.
  */
