@@ -164,17 +164,17 @@ namespace Titan.DialogStates
                     {
                         if (boosterType == PowerUpType.ShootingPad)
                         {
-                            PlayerManager.Instance.CurrentPlayer.BoosterShootingPad += (byte)boosterPackQuantity;
+                            PlayerManager.Instance.CurrentPlayer.BoosterShootingPad += boosterPackQuantity;
                             GameManager.Instance.CloseCurrentDialog();
                         }
                         if (boosterType == PowerUpType.WreckingBall)
                         {
-                            PlayerManager.Instance.CurrentPlayer.BoosterWreckingBall += (byte)boosterPackQuantity;
+                            PlayerManager.Instance.CurrentPlayer.BoosterWreckingBall += boosterPackQuantity;
                             GameManager.Instance.CloseCurrentDialog();
                         }
                         if (boosterType == PowerUpType.FireBall)
                         {
-                            PlayerManager.Instance.CurrentPlayer.BoosterFireBall += (byte)boosterPackQuantity;
+                            PlayerManager.Instance.CurrentPlayer.BoosterFireBall += boosterPackQuantity;
                             GameManager.Instance.CloseCurrentDialog();
                         }
 

@@ -260,7 +260,7 @@ namespace Titan.DialogStates
 			player.StarterPack_IsOfferOver = true;
 			player.StarterPack_boughtDateTime = System.DateTime.Now;
 			//
-			CurrencyContainerController currencyCC = GameManager.Instance.CurrentGameState.UiController.CurrencyContainerController as CurrencyContainerController;
+			CurrencyContainerController currencyCC = GameManager.Instance.CurrentGameState.UiController.CurrencyContainerController;
 			currencyCC.AddAnimatedPrimaryCurrency(10000);
 			currencyCC.AddAnimatedSecondaryCurrency(100);
 			// 
