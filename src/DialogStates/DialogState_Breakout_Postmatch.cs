@@ -69,14 +69,14 @@ namespace Titan.DialogStates
 
             int gainCurrencyPrimary = 0;
             int gainCurrencySecondary = 0;
-            int levelProgression = 0;
-            int levelReached = 0;
+            int coinsCollected = 0;
+            int gemsCollected = 0;
 
-            levelProgression = (int)matchStats.coinsCollected;
-            gainCurrencyPrimary = levelProgression;
+            coinsCollected = (int)matchStats.coinsCollected;
+            gainCurrencyPrimary = coinsCollected;
 
-            levelReached = (int)matchStats.gemsCollected;
-            gainCurrencySecondary = levelReached;
+            gemsCollected = (int)matchStats.gemsCollected;
+            gainCurrencySecondary = gemsCollected;
 
             player.AddPrimaryCurrency(gainCurrencyPrimary);
             player.AddSecondaryCurrency(gainCurrencySecondary);

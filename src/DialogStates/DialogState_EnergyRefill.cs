@@ -36,12 +36,12 @@ namespace Titan.DialogStates
 
 		bool openedShop;
 		int currentEnergy;
-		int energy;
+		int displayedEnergy;
 		int maxEnergy;
 		float timeLeft;
 		private GameStateEnum gameStateEnum;
 		private EnergyController energyController;
-		private int startingRefillPrice;
+		private int displayedRefillPrice;
 		private static int refillPrice;
 
 		// Analytics
@@ -103,7 +103,7 @@ namespace Titan.DialogStates
 			
 			base.OnEnterDialogState();
 			
-			energy = currentEnergy;
+			displayedEnergy = currentEnergy;
 
 			
 			if( currentEnergy == 0 )
@@ -124,7 +124,7 @@ namespace Titan.DialogStates
 			txt_timer_value.text = Utility.GetTimeString( timeLeft );
 			
 			txt_refillPrice.text = refillPrice.ToString();
-			startingRefillPrice = refillPrice;
+			displayedRefillPrice = refillPrice;
         }
 		
         public override void UpdateDialogState()
@@ -132,10 +132,10 @@ namespace Titan.DialogStates
 			
 			base.UpdateDialogState();
 			
-			if( startingRefillPrice != refillPrice )
+			if( displayedRefillPrice != refillPrice )
 			{
 				txt_refillPrice.text = refillPrice.ToString();
-				startingRefillPrice = refillPrice;
+				displayedRefillPrice = refillPrice;
 			}
 			
 			if( openedShop )
@@ -161,9 +161,9 @@ namespace Titan.DialogStates
 				txt_timer_value.text = timeString;
 			}
 			
-			if( currentEnergy > energy )
+			if( currentEnergy > displayedEnergy )
 			{
-				if( energy == 0 )
+				if( displayedEnergy == 0 )
 				{
 					GameManager.Instance.CloseCurrentDialog();
 
@@ -177,7 +177,7 @@ namespace Titan.DialogStates
 					GameManager.Instance.CloseCurrentDialog();
 				}
 
-				++energy;
+				++displayedEnergy;
 				txt_life_count.text = "x "+ currentEnergy.ToString();
 			}
 			
@@ -283,11 +283,11 @@ namespace Titan.DialogStates
 		{
 			int cooldown = EnergyController.RefillEnergyCooldown;
 			DateTime now = DateTime.Now;
-			DateTime previousSave = DateTime.FromBinary( PlayerManager.Instance.CurrentPlayer.LastEnergyRefillDateTime );
+			DateTime lastEnergyRefillTime = DateTime.FromBinary( PlayerManager.Instance.CurrentPlayer.LastEnergyRefillDateTime );
 
-			if( now > previousSave )
+			if( now > lastEnergyRefillTime )
 			{
-				float elapsedSeconds = (float)( now - previousSave ).TotalSeconds;
+				float elapsedSeconds = (float)( now - lastEnergyRefillTime ).TotalSeconds;
 				int numberOfEnergyRefills = (int)( elapsedSeconds / cooldown );
 
 				if( numberOfEnergyRefills > 0 )
@@ -298,8 +298,8 @@ namespace Titan.DialogStates
 					{
 						float secondsSinceLast = ( elapsedSeconds % cooldown );
 						timeLeft = cooldown - secondsSinceLast;
-						previousSave = now.AddSeconds( -secondsSinceLast );
-						PlayerManager.Instance.CurrentPlayer.LastEnergyRefillDateTime = previousSave.ToBinary();
+						lastEnergyRefillTime = now.AddSeconds( -secondsSinceLast );
+						PlayerManager.Instance.CurrentPlayer.LastEnergyRefillDateTime = lastEnergyRefillTime.ToBinary();
 					}
 					else
 					{

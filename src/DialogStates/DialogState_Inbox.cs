@@ -242,7 +242,7 @@ namespace Titan.DialogStates
             {
                 for (int i = playerSlots.Count; i < friends.Count; i++)
                 {
-                    FacebookInboxPlayerSlot newSlotController = Instantiate(prefab, content.transform) as FacebookInboxPlayerSlot;
+                    FacebookInboxPlayerSlot newSlotController = Instantiate(prefab, content.transform);
 
                     newSlotController.transform.localScale = prefab.transform.localScale;
 
@@ -354,11 +354,11 @@ namespace Titan.DialogStates
 
             //Snap content to correct size
             Vector2 size = contentTransform.sizeDelta;
-            int subXValue = numberOfShownSlots * (contentElementSize);
+            int contentHeight = numberOfShownSlots * (contentElementSize);
 
-            size.y = subXValue;
+            size.y = contentHeight;
             contentTransform.sizeDelta = size;
-            content.padding.bottom = subXValue - contentElementSize;
+            content.padding.bottom = contentHeight - contentElementSize;
 
             //BUGFIX: Make sure content is always resetted at top after updating size
             scrollRect.verticalNormalizedPosition = 1f;

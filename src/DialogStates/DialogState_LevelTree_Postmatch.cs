@@ -225,10 +225,10 @@ namespace Titan.DialogStates
 
         this.btn_action.Text.text = LocalizationManager.Get(ACTION_BUTTON_NEXT);
 
-        var newCoins = logicContrller.GemsCollectedThisMatch;
-        for (int i = newCoins.Count - 1; i >= 0; i--)
+        var newGemBricks = logicContrller.GemsCollectedThisMatch;
+        for (int i = newGemBricks.Count - 1; i >= 0; i--)
         {
-          levelData.gemBricksCollected.Add(newCoins[i]);
+          levelData.gemBricksCollected.Add(newGemBricks[i]);
         }
 
         // Give player his rewards

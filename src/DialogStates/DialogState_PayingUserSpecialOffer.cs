@@ -166,8 +166,8 @@ namespace Titan.DialogStates
       }
 
       var timeSpanSinceFirstShown = (DateTime.Now - player.PayingUserSpecialOffer_firstShownDateTime);
-      var totalSecondsTimerDuration = RemoteConfig.Instance.values.shiny_pack_duration_minutes;
-      var timerIsOver = timeSpanSinceFirstShown.TotalMinutes > totalSecondsTimerDuration;
+      var timerDurationMinutes = RemoteConfig.Instance.values.shiny_pack_duration_minutes;
+      var timerIsOver = timeSpanSinceFirstShown.TotalMinutes > timerDurationMinutes;
 
 
       if (timerIsOver == true)

@@ -103,9 +103,9 @@ namespace Titan.DialogStates
         [SerializeField]
         private TitanLocalizer.LocalizationFontType levelDescriptionFontType;
 
-        private byte booster1startingCount;
-        private byte booster2startingCount;
-        private byte booster3startingCount;
+        private byte booster1DisplayedCount;
+        private byte booster2DisplayedCount;
+        private byte booster3DisplayedCount;
         private bool booster1Locked;
         private bool booster2Locked;
         private bool booster3Locked;
@@ -165,12 +165,12 @@ namespace Titan.DialogStates
 
             txt_level.text = levelmanager.LocalizationParser_LevelId();
             txt_levelObjective.text = levelmanager.GetLevelTypeDescription();
-            booster1startingCount = player.BoosterShootingPad;
-            booster2startingCount = player.BoosterWreckingBall;
-            booster3startingCount = player.BoosterFireBall;
-            txt_countBooster1.text = booster1startingCount.ToString();
-            txt_countBooster2.text = booster2startingCount.ToString();
-            txt_countBooster3.text = booster3startingCount.ToString();
+            booster1DisplayedCount = player.BoosterShootingPad;
+            booster2DisplayedCount = player.BoosterWreckingBall;
+            booster3DisplayedCount = player.BoosterFireBall;
+            txt_countBooster1.text = booster1DisplayedCount.ToString();
+            txt_countBooster2.text = booster2DisplayedCount.ToString();
+            txt_countBooster3.text = booster3DisplayedCount.ToString();
 
             var levelData = player.GetLevelData(levelmanager.CurrentLevelId);
             var highScore = levelData.highScore;
@@ -265,10 +265,10 @@ namespace Titan.DialogStates
             image_booster3_buy.gameObject.SetActive(!booster3Locked && player.BoosterFireBall == 0);
 
             //if more than what we have on display
-            if (booster1startingCount < player.BoosterShootingPad)
+            if (booster1DisplayedCount < player.BoosterShootingPad)
             {
-                booster1startingCount = player.BoosterShootingPad;
-                txt_countBooster1.text = booster1startingCount.ToString();
+                booster1DisplayedCount = player.BoosterShootingPad;
+                txt_countBooster1.text = booster1DisplayedCount.ToString();
 
                 mlc.BoosterOnPad = PowerUpType.ShootingPad;
                 mlc.BoosterActive = true;
@@ -279,10 +279,10 @@ namespace Titan.DialogStates
                 btn_booster1.ButtonDownAO = buttonAO_High;
                 btn_booster1.ButtonClickAO = buttonAO_Low;
             }
-            if (booster2startingCount < player.BoosterWreckingBall)
+            if (booster2DisplayedCount < player.BoosterWreckingBall)
             {
-                booster2startingCount = player.BoosterWreckingBall;
-                txt_countBooster2.text = booster2startingCount.ToString();
+                booster2DisplayedCount = player.BoosterWreckingBall;
+                txt_countBooster2.text = booster2DisplayedCount.ToString();
 
                 mlc.BoosterOnPad = PowerUpType.WreckingBall;
                 mlc.BoosterActive = true;
@@ -293,10 +293,10 @@ namespace Titan.DialogStates
                 btn_booster2.ButtonDownAO = buttonAO_High;
                 btn_booster2.ButtonClickAO = buttonAO_Low;
             }
-            if (booster3startingCount < player.BoosterFireBall)
+            if (booster3DisplayedCount < player.BoosterFireBall)
             {
-                booster3startingCount = player.BoosterFireBall;
-                txt_countBooster3.text = booster3startingCount.ToString();
+                booster3DisplayedCount = player.BoosterFireBall;
+                txt_countBooster3.text = booster3DisplayedCount.ToString();
 
                 mlc.BoosterOnPad = PowerUpType.FireBall;
                 mlc.BoosterActive = true;
@@ -524,11 +524,11 @@ namespace Titan.DialogStates
 
                         switch (LevelManager.Instance.CurrentLevelId)
                         {
-                            case 3: mlc.TutorialTip_NewBrickType_Moving.TryShow(); break;
-                            case 10: mlc.TutorialTip_NewBrickType_Fading.TryShow(); break;
-                            case 51: mlc.TutorialTip_NewBrickType_Spawning.TryShow(); break;
-                            case 107: mlc.TutorialTip_NewBrickType_Unbreakable.TryShow(); break;
-                            case 251: mlc.TutorialTip_NewBrickType_BorderPortal.TryShow(); break;
+                            case TutorialTip_NewBrickType_Moving.LEVEL_ID_TRIGGER: mlc.TutorialTip_NewBrickType_Moving.TryShow(); break;
+                            case TutorialTip_NewBrickType_Fading.LEVEL_ID_TRIGGER: mlc.TutorialTip_NewBrickType_Fading.TryShow(); break;
+                            case TutorialTip_NewBrickType_Spawning.LEVEL_ID_TRIGGER: mlc.TutorialTip_NewBrickType_Spawning.TryShow(); break;
+                            case TutorialTip_NewBrickType_Unbreakable.LEVEL_ID_TRIGGER: mlc.TutorialTip_NewBrickType_Unbreakable.TryShow(); break;
+                            case TutorialTip_NewBrickType_BorderPortal.LEVEL_ID_TRIGGER: mlc.TutorialTip_NewBrickType_BorderPortal.TryShow(); break;
                         }
 
                         //is this a "played at least once" (skip unlocked levels

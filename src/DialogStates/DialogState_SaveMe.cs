@@ -31,13 +31,13 @@ namespace Titan.DialogStates
         private float numberOfRowsBumpedUp = 5f;
 
         private int actualPrice;
-        private float setTime = 15f;
+        private float saveMeExtraSeconds = 15f;
         private static int constPrice = 0;
 
         // Save Me Matters
         private static int saveMeCount;
 
-        private PowerUpType PUtype = PowerUpType.Undefined;
+        private PowerUpType savedPowerUpType = PowerUpType.Undefined;
         private static bool videoSaveMe;
 
         // Currency
@@ -116,7 +116,7 @@ namespace Titan.DialogStates
 
             this.SetSaveMeText();
 
-            this.PUtype = PowerUpType.Undefined;
+            this.savedPowerUpType = PowerUpType.Undefined;
             this.SetNewBallPowerUp();
 
             this.triedToBuy = false;
@@ -319,7 +319,7 @@ namespace Titan.DialogStates
                     if (currentLevel.ActiveLevelGoals[i] == null && currentLevel.LevelGoalPrefabs[i].Type == PowerUpType.LevelGoal_TimeAttack)
                     {
                         LevelGoal levelGoal = currentLevel.ReinitializeLevelGoal(i);
-                        ((LevelGoal_TimeAttack)levelGoal).SetTime(this.setTime);
+                        ((LevelGoal_TimeAttack)levelGoal).SetTime(this.saveMeExtraSeconds);
                         this.adjustedTime = true;
                     }
                 }
@@ -331,9 +331,9 @@ namespace Titan.DialogStates
                 {
                     if (currentLevel.ActiveLevelGoals[i].Type == PowerUpType.LevelGoal_TimeAttack)
                     {
-                        if (((LevelGoal_TimeAttack)currentLevel.ActiveLevelGoals[i]).TimeLeft < this.setTime)
+                        if (((LevelGoal_TimeAttack)currentLevel.ActiveLevelGoals[i]).TimeLeft < this.saveMeExtraSeconds)
                         {
-                            ((LevelGoal_TimeAttack)currentLevel.ActiveLevelGoals[i]).SetTime(this.setTime);
+                            ((LevelGoal_TimeAttack)currentLevel.ActiveLevelGoals[i]).SetTime(this.saveMeExtraSeconds);
                             this.adjustedTime = true;
                         }
 
@@ -369,9 +369,9 @@ namespace Titan.DialogStates
             brickPool.TeleportBrickPoolPosition(new Vector2(brickPool.transform.localPosition.x, posY));
             
             // give power up if there was any
-            if (this.PUtype != PowerUpType.Undefined)
+            if (this.savedPowerUpType != PowerUpType.Undefined)
             {
-                this.mlc.BoosterOnPad = this.PUtype;
+                this.mlc.BoosterOnPad = this.savedPowerUpType;
 
                 PowerUp powerUp = PowerUpPool.Instance.Pull(this.mlc.BoosterOnPad, Vector2.zero, -1);
                 powerUp.PowerUp_Activate();
@@ -391,8 +391,8 @@ namespace Titan.DialogStates
                 Ball b = ball.Value;
                 if (b.ActivePowerUp != null && b.ActivePowerUp.Type != PowerUpType.Undefined && b.ActivePowerUp.Type != PowerUpType.PadProjectile)
                 {
-                    if (this.PUtype != PowerUpType.WreckingBall) // only give wrecking ball so that player is safe from bricks
-                        this.PUtype = b.ActivePowerUp.Type;
+                    if (this.savedPowerUpType != PowerUpType.WreckingBall) // only give wrecking ball so that player is safe from bricks
+                        this.savedPowerUpType = b.ActivePowerUp.Type;
                 }
             }
         }
@@ -594,7 +594,7 @@ namespace Titan.DialogStates
 
             Utility.StringBuilder.Length = 0;
             Utility.StringBuilder.Append(text);
-            Utility.StringBuilder.Replace("<n>", this.setTime.ToString());
+            Utility.StringBuilder.Replace("<n>", this.saveMeExtraSeconds.ToString());
             return Utility.StringBuilder.ToString();
         }
     }

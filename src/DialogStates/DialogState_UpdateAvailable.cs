@@ -67,12 +67,12 @@ namespace Titan.DialogStates
 				RemoteConfig.Instance.values.latest_ios_version.Length > 0)
 			{
 				allowedToShow = false;
-				string currentVersion = RemoteConfig.Instance.values.latest_ios_version;
+				string latestVersion = RemoteConfig.Instance.values.latest_ios_version;
 				if (BuildInfo.IsAndroid())
 				{
-					currentVersion = RemoteConfig.Instance.values.latest_google_play_version;
+					latestVersion = RemoteConfig.Instance.values.latest_google_play_version;
 				}
-				var isUpdateAvailable = IsUpdateAvailable(currentVersion);
+				var isUpdateAvailable = IsUpdateAvailable(latestVersion);
 				if(isUpdateAvailable)
 				{
 					GameManager.Instance.OpenDialog(DialogStateEnum.DialogState_UpdateAvailable);

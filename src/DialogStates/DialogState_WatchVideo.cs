@@ -162,7 +162,7 @@ namespace Titan.DialogStates
         {
             base.UpdateDialogState();
             Player player = PlayerManager.Instance.CurrentPlayer;
-            DateTime now = DateTime.Today;
+            DateTime today = DateTime.Today;
             DateTime timeLastRefilled = DateTime.FromBinary(player.PreviousVideoRewardFillTime);
             bool hasVideosLeft = player.VideosInCurrentBatch > 0 || ShowWatchVideoButton();
 
@@ -172,7 +172,7 @@ namespace Titan.DialogStates
                 if (timeLastRefilled.Day != timeLastRefilled.AddMinutes(videoCooldownMinutes).Day || player.VideosWatchedToday == videoCapPerDay)
                 {
 
-                    var timeSpan = now.AddDays(1).Subtract(System.DateTime.Now);
+                    var timeSpan = today.AddDays(1).Subtract(System.DateTime.Now);
 
                     txt_NextVideoInTimeValue.text = string.Format("{0:00}:{1:00}:{2:00}", timeSpan.Hours, timeSpan.Minutes, timeSpan.Seconds);
                 }
