@@ -86,7 +86,7 @@ namespace Titan.Managers
             CreateDebugButton("Unlock all levels", UnlockAllLevels);
             CreateDebugButton("Refill all lives", OnButtonRefillAllLives);
             CreateDebugButton("Consume all lives", OnButtonConsumeAllLives);
-            CreateDebugButton("+1000 coins", OnBUttonnAddCoins);
+            CreateDebugButton("+1000 coins", OnButtonAddCoins);
             CreateDebugButton("+1000 gems", OnButtonAddGems);
             CreateDebugButton("Show FPS", OnButtonToggleMessageFPSPanel);
             // A method group is bound to the manager instance that exists at Start, not looked up
@@ -157,11 +157,11 @@ namespace Titan.Managers
                 // Copy of the loop variable. A C# for loop shares one variable across all
                 // iterations, so capturing i directly would make every button pass numberOfBuckets
                 // + 1.
-                int pick = i;
-                CreateDebugButton("Breakout Bucket: " + pick, () =>
+                int bucketNumber = i;
+                CreateDebugButton("Breakout Bucket: " + bucketNumber, () =>
                 { 
                     // Because of the byte cast, bucket numbers above 255 would wrap around.
-                    BreakoutLevelCollection.Instance.SetDebugBucket((byte)pick);
+                    BreakoutLevelCollection.Instance.SetDebugBucket((byte)bucketNumber);
                 });
             }
 
@@ -270,13 +270,13 @@ namespace Titan.Managers
 
             for (int i = 0; i < numberOfLevels; ++i)
             {
-                LevelData level = player.GetLevelData(i + 1);
-                level.locked = false;
+                LevelData levelData = player.GetLevelData(i + 1);
+                levelData.locked = false;
 
-                Level lvl = Resources.Load<Level>("Levels/LevelTree/Level-" + (i + 1));
-                if (lvl != null)
+                Level levelAsset = Resources.Load<Level>("Levels/LevelTree/Level-" + (i + 1));
+                if (levelAsset != null)
                 {
-                    level.brickColorSchemeIndex = lvl.BrickColorSchemeIndex;
+                    levelData.brickColorSchemeIndex = levelAsset.BrickColorSchemeIndex;
                 }
             }
 
@@ -305,7 +305,7 @@ namespace Titan.Managers
             GameManager.Instance.CurrentGameState.UiController.CurrencyContainerController.EnergyController.AddEnergy(-EnergyController.MaxEnergy);
         }
 
-        public void OnBUttonnAddCoins()
+        public void OnButtonAddCoins()
         {
             PlayerManager.Instance.CurrentPlayer.AddPrimaryCurrency(1000);
             GameManager.Instance.CurrentGameState.UiController.CurrencyContainerController.RefreshValues();

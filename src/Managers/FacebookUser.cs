@@ -46,7 +46,7 @@ namespace Titan.Managers
 		{ 
 			get { return maxLevel; }
 			// Clamps to the level count, so 120 with 100 levels stores 100.
-			set { maxLevel = (int)Mathf.Min(value, LevelManager.Instance.NumberOfLevels); }
+			set { maxLevel = Mathf.Min(value, LevelManager.Instance.NumberOfLevels); }
 		}
 
 		public bool WasRefreshed 
@@ -177,7 +177,7 @@ namespace Titan.Managers
 		public void SetMaxLevel(int maxLevel)
 		{
 			// Clamped before both the local copy and the database write.
-			maxLevel = (int)Mathf.Min(maxLevel, LevelManager.Instance.NumberOfLevels);
+			maxLevel = Mathf.Min(maxLevel, LevelManager.Instance.NumberOfLevels);
 			this.maxLevel = maxLevel;
 			FirebaseRealtimeDatabaseManager.Instance.SetUserMaxLevel(facebookId, maxLevel);
 		}

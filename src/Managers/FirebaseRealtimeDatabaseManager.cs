@@ -70,12 +70,12 @@ namespace Titan.Managers
 			// through.
 			if((timeNow - timeOfLastStatsSet).TotalMinutes > 5 && FB.IsInitialized && FB.IsLoggedIn && FacebookManager.Instance.CurrentUser != null)
 			{
-				SetAllUserStatsOnFirstLogin();
+				UploadAllUserStats();
 				timeOfLastStatsSet = timeNow;
 			}
 		}
 
-		void SetAllUserStatsOnFirstLogin()
+		void UploadAllUserStats()
 		{
 			Player player = PlayerManager.Instance.CurrentPlayer;
 			FacebookUser user = FacebookManager.Instance.CurrentUser;
@@ -112,10 +112,10 @@ namespace Titan.Managers
 					if(snapshot.Value == null)
 					{
 						//User in firebase database doesn't exist, must initialize the user.
-						rootReference.Child("users").Child(facebookUserId).Child("firebase_id").SetValueAsync(firebaseUserId).ContinueWith(task2 => { 
-							if(!task2.IsFaulted)
+						rootReference.Child("users").Child(facebookUserId).Child("firebase_id").SetValueAsync(firebaseUserId).ContinueWith(writeTask => { 
+							if(!writeTask.IsFaulted)
 							{
-								SetAllUserStatsOnFirstLogin();
+								UploadAllUserStats();
 							}
 						});
 					}

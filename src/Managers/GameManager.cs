@@ -665,8 +665,7 @@ namespace Titan.Managers
                 
                 if (this.currentGameStateEnum == GameStateEnum.Match && TutorialTip.NeedsTimeScaleZero == false && currentDialogState == null)
                 {
-                    MatchLogicController matchGSLC = (MatchLogicController)Titan.GameStates.MatchGameState.Instance.LogicController;
-                    matchGSLC.ShowGamePausedDialog();
+                    ((MatchLogicController)Titan.GameStates.MatchGameState.Instance.LogicController).ShowGamePausedDialog();
                 }
                 
                 if (PlayerManager.Instance.CurrentPlayer.NotificationsEnabled && isGameManagerInitialized)
@@ -756,7 +755,7 @@ namespace Titan.Managers
                             }
                         }
 
-                        if(PlayerManager.Instance.CurrentPlayer.GetLevelData(13).locked == false)
+                        if(PlayerManager.Instance.CurrentPlayer.GetLevelData(TutorialTip_BreakoutModeUnlocked.LEVEL_ID_TRIGGER).locked == false)
                         {
                             (HomeGameState.Instance.UiController as HomeUiController).RefreshBreakoutQuestsAndQuestBadge();
                         }

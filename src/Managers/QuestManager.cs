@@ -134,8 +134,8 @@ namespace Titan.Managers
         /// The last whole-second countdown value that GetTimeToNewQuests formatted; the string
         /// beside it is rebuilt only when this changes.
         /// </summary>
-        private int cachedTimeToNewQuests_min;
-        private string cachedTimeToNewQuestsString_min;
+        private int cachedSecondsToNewQuests;
+        private string cachedTimeToNewQuestsString;
         /// <summary>
         /// Set false by GetTimeToNewQuests once the countdown goes negative; this class never sets
         /// it true, that happens only through the property.
@@ -147,7 +147,7 @@ namespace Titan.Managers
         /// Counts quests completed since it was last set through the property; the check methods
         /// use its step from 0 to 1 to put the first finished quest's text on the panel directly.
         /// </summary>
-        private int showCompleteQuestSign;
+        private int pendingCompletedQuestSigns;
 
         #region Singleton
         private static QuestManager instance;
@@ -166,7 +166,7 @@ namespace Titan.Managers
         }
 
         public Quest[] Quests { get => quests; set => quests = value; }
-        public int ShowCompleteQuestSign { get => showCompleteQuestSign; set => showCompleteQuestSign = value; }
+        public int ShowCompleteQuestSign { get => pendingCompletedQuestSigns; set => pendingCompletedQuestSigns = value; }
         public bool UpdateTimeToNextQuests { get => updateTimeToNextQuests; set => updateTimeToNextQuests = value; }
         #endregion
 
@@ -266,11 +266,11 @@ namespace Titan.Managers
 
                             // Cleared again for all slots by ResetAnimation.
                             quest.AnimateCompleteTransition = true;
-                            showCompleteQuestSign++;
+                            pendingCompletedQuestSigns++;
                             // Only the first completion since the counter was last reset sets the
                             // panel text directly; every completion, the first included, is also
                             // appended to the controller's text list.
-                            if (showCompleteQuestSign == 1)
+                            if (pendingCompletedQuestSigns == 1)
                                 ((MatchLogicController)MatchGameState.Instance.LogicController).SetQuestPanelDescriptionText(quest.QuestDescriptionText);
 
                             ((MatchLogicController)MatchGameState.Instance.LogicController).QuestPanelDescriptionTexts.Add(quest.QuestDescriptionText);
@@ -320,12 +320,12 @@ namespace Titan.Managers
                             quest.QuestCompleted = true;
 
                             quest.AnimateCompleteTransition = true;
-                            showCompleteQuestSign++;
+                            pendingCompletedQuestSigns++;
 
                             // The panel and reward handling matches CheckForCompletedQuest: the
                             // first completion sets the text, and every completion is queued, paid
                             // and saved.
-                            if (showCompleteQuestSign == 1)
+                            if (pendingCompletedQuestSigns == 1)
                                 ((MatchLogicController)MatchGameState.Instance.LogicController).SetQuestPanelDescriptionText(quest.QuestDescriptionText);
 
                             ((MatchLogicController)MatchGameState.Instance.LogicController).QuestPanelDescriptionTexts.Add(quest.QuestDescriptionText);
@@ -477,8 +477,8 @@ namespace Titan.Managers
         {
             var list = new List<Quest.QuestType_ENUM>();
 
-            var lavSize = 10;
-            for (int i = 0; i < lavSize; i++)
+            var questTypeCount = (int)Quest.QuestType_ENUM.Count;
+            for (int i = 0; i < questTypeCount; i++)
             {
                 list.Add((Quest.QuestType_ENUM)i);
             }
@@ -511,14 +511,14 @@ namespace Titan.Managers
             int time_i = (int)time;
             // The string is rebuilt only when the whole-second value changes, so repeated calls
             // within the same second return the cached text.
-            if (time_i != cachedTimeToNewQuests_min)
+            if (time_i != cachedSecondsToNewQuests)
             {
                 // Once the refresh time has passed, the flag is turned off; the string is still
                 // rebuilt for the negative value.
                 if (time_i < 0)
                     updateTimeToNextQuests = false;
 
-                cachedTimeToNewQuests_min = time_i;
+                cachedSecondsToNewQuests = time_i;
                 // Example: 3725 seconds gives 1 hour, 2 minutes and 5 seconds, formatted as
                 // 01:02:05, with each part zero-padded to two digits.
                 int hours_i = time_i / 3600;
@@ -540,10 +540,10 @@ namespace Titan.Managers
                     sb.Append("0");
                 sb.Append(secs_i.ToString());
 
-                cachedTimeToNewQuestsString_min = sb.ToString();
+                cachedTimeToNewQuestsString = sb.ToString();
             }
 
-            return cachedTimeToNewQuestsString_min;
+            return cachedTimeToNewQuestsString;
         }
 
         public int ReportActiveQuestCount()
