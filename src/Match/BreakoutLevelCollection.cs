@@ -101,8 +101,8 @@ namespace Titan.Match
 		private void RefillIndicesAvailable(int bucket)
 		{
 			List<int> indicesList = availableLevelIndicesPerBucket[bucket - 1];
-			int numberOfLevelsIntBucket = numberOfLevelsInBucket[bucket - 1];
-			for (int i = 1; i <= numberOfLevelsIntBucket; i++)
+			int levelCountInBucket = numberOfLevelsInBucket[bucket - 1];
+			for (int i = 1; i <= levelCountInBucket; i++)
 			{
 				indicesList.Add(i);
 			}

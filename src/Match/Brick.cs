@@ -471,8 +471,8 @@ namespace Titan.Match
                     int otherBrickColumn = brick.brickColumn;
                     if (Mathf.Abs(otherBrickColumn - brickColumn) <= 1)
                     {
-                        bool areMovingBricksOnDifferentRows = brickColumn != brick.brickColumn && (isMovingBrick || brick.isMovingBrick);
-                        if (areMovingBricksOnDifferentRows)
+                        bool areMovingBricksOnDifferentColumns = brickColumn != brick.brickColumn && (isMovingBrick || brick.isMovingBrick);
+                        if (areMovingBricksOnDifferentColumns)
                         {
                             float xDistance = Mathf.Abs(transform.position.x - brick.transform.position.x);
                             if (xDistance > xDistanceThreshold)

@@ -9,7 +9,7 @@ namespace Titan.Match
         #region Override methods
         public override bool TakeDamage(int damage, Level level)
         {
-            if (damage == 3)
+            if (damage == CRITICAL_DAMAGE)
                 return base.TakeDamage(damage, level);
             else
                 return false;

@@ -87,8 +87,8 @@ namespace Titan.Match
 
         public bool TakeDamage(int damage, Level level, PowerUp ballPowerUp)
         {
-            bool cleanMode = !(LevelManager.Instance.IsBreakoutMode && matchLogicController.BreakoutLevelChangeInProgress);
-            if (cleanMode)
+            bool isNotChangingLevel = !(LevelManager.Instance.IsBreakoutMode && matchLogicController.BreakoutLevelChangeInProgress);
+            if (isNotChangingLevel)
             {
                 if (ballPowerUp != null && ballPowerUp.Type == PowerUp.PowerUpType.FireBall)
                 {
@@ -106,16 +106,16 @@ namespace Titan.Match
 
         public override bool TakeDamage(int damage, Level level)
         {
-            bool cleanMode = !(LevelManager.Instance.IsBreakoutMode && matchLogicController.BreakoutLevelChangeInProgress);
+            bool isNotChangingLevel = !(LevelManager.Instance.IsBreakoutMode && matchLogicController.BreakoutLevelChangeInProgress);
             if (isDead == false)
             {
-                if (cleanMode && damage == 3)
+                if (isNotChangingLevel && damage == CRITICAL_DAMAGE)
                     OnHitEffectInitialize();
             }
             else
             {
                 base.TakeDamage(damage, level);
-                if (cleanMode)
+                if (isNotChangingLevel)
                 {
                     Brick brickRef;
                     Level currentLevel = LevelManager.Instance.CurrentLevel;

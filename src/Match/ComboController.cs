@@ -51,7 +51,7 @@ namespace Titan.Match
 
         #region Private variables
         private float timer;
-        private float timer2;
+        private float comboWordTimer;
 
         private bool isComboRunning;
         private bool isComboWordRunning;
@@ -111,13 +111,13 @@ namespace Titan.Match
 
             if (isComboWordRunning)
             {
-                if (timer2 <= 0)
+                if (comboWordTimer <= 0)
                 {
                     comboWord.transform.localScale = Vector3.zero;
                     isComboWordRunning = false;
                 }
 
-                float normalizedTime = 1 - Mathf.InverseLerp(0f, comboWordAnimationTime, timer2);
+                float normalizedTime = 1 - Mathf.InverseLerp(0f, comboWordAnimationTime, comboWordTimer);
                 Color alphaValue = comboWord.color;
                 alphaValue.a = transparencyAC.Evaluate(normalizedTime);
                 comboWord.color = alphaValue;
@@ -126,7 +126,7 @@ namespace Titan.Match
                 newColPos.y = posYAC.Evaluate(normalizedTime) * 20 + 350;
                 comboWord.rectTransform.localPosition = newColPos;
 
-                timer2 -= Time.deltaTime;
+                comboWordTimer -= Time.deltaTime;
             }
         } // UpdateComboController
         #endregion
@@ -145,7 +145,7 @@ namespace Titan.Match
             else if (wordId == 4)
                 audio_combo_5.Play();
 
-            timer2 = comboWordAnimationTime;
+            comboWordTimer = comboWordAnimationTime;
             comboWord.transform.localScale = Vector3.one;
             isComboWordRunning = true;
             comboWord.sprite = LocalizationManager.LocalizationImageContainer.GetComboSprite(wordId);

@@ -280,19 +280,19 @@ namespace Titan.Match
             if (!startTouch)
                 step = newTouchPosX - lastInputX;
 
-            float aprovent = padAproachingSpeed * Time.deltaTime;
+            float maxApproachStep = padAproachingSpeed * Time.deltaTime;
 
             float approach = position.x + step - newTouchPosX;
 
             if (approach != 0)
             {
-                if (approach > aprovent)
+                if (approach > maxApproachStep)
                 {
-                    step -= aprovent;
+                    step -= maxApproachStep;
                 }
-                else if (approach < -aprovent)
+                else if (approach < -maxApproachStep)
                 {
-                    step += aprovent;
+                    step += maxApproachStep;
                 }
                 else
                 {

@@ -17,7 +17,7 @@ namespace Titan.Match
         private AudioObject borderHitAudioObject;
 
         private const float PAD_EFFECT_COOLDOWN = 0.1f;
-        private float padRightSearEffectTime = 0.0f;
+        private float padRightSideEffectTime = 0.0f;
         private float padLeftSideEffectTime = 0.0f;
 
         public override void InitializePowerUp()
@@ -44,10 +44,10 @@ namespace Titan.Match
 
             if(collisionPointAndNormal.z == 1.0f)
             {
-                if(unscaledTime > padRightSearEffectTime)
+                if(unscaledTime > padRightSideEffectTime)
                 {
                     padInstance.OnHitEffect(collisionPointAndNormal, ballScale);
-                    padRightSearEffectTime = unscaledTime + PAD_EFFECT_COOLDOWN;
+                    padRightSideEffectTime = unscaledTime + PAD_EFFECT_COOLDOWN;
                 }
             }
             else if(collisionPointAndNormal.z == -1.0f)

@@ -150,7 +150,7 @@ namespace Titan.Match
 								electricStrikeAudioObject.Play();
 
 								lightningController.Play(ball.transform, closestBrick.transform.position);
-								closestBrick.TakeDamage(3, currentLevel);
+								closestBrick.TakeDamage(Brick.CRITICAL_DAMAGE, currentLevel);
 								chargesLeft--;
 								timer = cooldown;
 							}

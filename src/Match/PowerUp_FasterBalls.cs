@@ -20,8 +20,8 @@ namespace Titan.Match
 
 		private static PowerUp_FasterBalls fasterBalls				= null;
 
-		private const float BREAKOUT_DEFAULT_SLOW_DURATION	= 10f;
-		private const float BREAKOUT_SLOW_VALUE				= 2f;
+		private const float BREAKOUT_DEFAULT_DURATION	= 10f;
+		private const float BREAKOUT_SPEEDUP_VALUE				= 2f;
 		private const float BREAKOUT_ACCELERATE_TIME		= 1f;
 
 		private float timer;
@@ -39,7 +39,7 @@ namespace Titan.Match
 				{
 					timer = 0;
 					added = 0;
-					duration = BREAKOUT_DEFAULT_SLOW_DURATION;
+					duration = BREAKOUT_DEFAULT_DURATION;
 					fasterBalls = this;
 				}
 				else
@@ -72,13 +72,13 @@ namespace Titan.Match
 
 					if (timer + Time.deltaTime < BREAKOUT_ACCELERATE_TIME)
 					{
-						toBeAdded = Time.deltaTime * BREAKOUT_SLOW_VALUE;
+						toBeAdded = Time.deltaTime * BREAKOUT_SPEEDUP_VALUE;
 						Ball.GlobalBallVelocity += toBeAdded;
 						added += toBeAdded;
 					}
 					else
 					{
-						toBeAdded = BREAKOUT_SLOW_VALUE - added;
+						toBeAdded = BREAKOUT_SPEEDUP_VALUE - added;
 						Ball.GlobalBallVelocity += toBeAdded;
 						added += toBeAdded;
 					}
@@ -91,7 +91,7 @@ namespace Titan.Match
 
 					if (timer < duration)
 					{
-						toBeExtracted = Time.deltaTime * BREAKOUT_SLOW_VALUE;
+						toBeExtracted = Time.deltaTime * BREAKOUT_SPEEDUP_VALUE;
 						Ball.GlobalBallVelocity -= toBeExtracted;
 						added -= toBeExtracted;
 
@@ -126,11 +126,11 @@ namespace Titan.Match
 			if (timer > duration - BREAKOUT_ACCELERATE_TIME)
 			{
 				timer = duration - timer;
-				duration = timer + BREAKOUT_DEFAULT_SLOW_DURATION;
+				duration = timer + BREAKOUT_DEFAULT_DURATION;
 			}
 			else
 			{
-				duration += BREAKOUT_DEFAULT_SLOW_DURATION;
+				duration += BREAKOUT_DEFAULT_DURATION;
 			}
 		}
 

@@ -95,22 +95,22 @@ namespace Titan.Match
             {
                 Pad pad = Pad.Instance;
 
-                float frictionImpulsePerPixel;
+                float projectileDirectionX;
                 Vector3 projectilePos;
                 if (shootingSide == true)
                 {
-                    frictionImpulsePerPixel = 0.0001f;
+                    projectileDirectionX = 0.0001f;
                     projectilePos = pad.ProjectileSpawnLeft.position;
                 }
                 else
                 {
-                    frictionImpulsePerPixel = -0.0001f;
+                    projectileDirectionX = -0.0001f;
                     projectilePos = pad.ProjectileSpawnRight.position;
                 }
 
                 pad.TriggerGunShootAnimation(shootingSide, !shootingSide);
                 shootingSide = !shootingSide;
-                Ball powerUpBall = BallPool.Instance.Pull(projectilePos, new Vector2(frictionImpulsePerPixel, 1f), false, false, false);
+                Ball powerUpBall = BallPool.Instance.Pull(projectilePos, new Vector2(projectileDirectionX, 1f), false, false, false);
                 fireProjectileAudioObject.Play();
                 PowerUpPool.Instance.Pull(PowerUp.PowerUpType.PadProjectile, Vector2.zero, -1).PowerUp_OnActivate(powerUpBall);
                 timer -= timeBetweenShots;

@@ -87,8 +87,8 @@ namespace Titan.Match
 
             effectedBalls.Add(ball);
 
-            damageAdded = 3 - ball.Damage;
-            ball.Damage = 3; // Constant;
+            damageAdded = Brick.CRITICAL_DAMAGE - ball.Damage;
+            ball.Damage = Brick.CRITICAL_DAMAGE;
             ball.ApplyPowerUp(this, true);
         }
 

@@ -119,7 +119,7 @@ namespace Titan.Match
             #region Constructors
             public ScoreText(UnityEngine.UI.Text scoreText, AnimationCurve alphaAC, AnimationCurve scaleAC, AnimationCurve positionAC)
             {
-                text = Object.Instantiate(scoreText) as UnityEngine.UI.Text;
+                text = Object.Instantiate(scoreText);
                 text.transform.SetParent(scoreText.transform.parent, false);
                 this.alphaAC = alphaAC;
                 this.scaleAC = scaleAC;

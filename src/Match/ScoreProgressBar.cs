@@ -96,7 +96,7 @@ namespace Titan.Match
         private float endCapAreaWidth;
         private int lastBreakoutScoreThreshold;
         private int currentBreakoutScoreThreshold;
-        private bool isAnimatingPoweruUpFill;
+        private bool isAnimatingPowerupFill;
         private float powerupFillNormalizedTime;
         private bool isAnimatingPowerupShine;
         void Awake()
@@ -200,7 +200,7 @@ namespace Titan.Match
             SetStarsUiPositions();
 
             isAnimatingPowerupShine = false;
-            isAnimatingPoweruUpFill = false;
+            isAnimatingPowerupFill = false;
             powerupFillNormalizedTime = 0f;
 
             if (powerupFillMaterial == null)
@@ -422,18 +422,18 @@ namespace Titan.Match
         void StartPowerupFill()
         {
             isAnimatingPowerupShine = false;
-            isAnimatingPoweruUpFill = true;
+            isAnimatingPowerupFill = true;
             powerupFillNormalizedTime = 0f;
         }
 
         void Update()
         {
-            if (isAnimatingPoweruUpFill)
+            if (isAnimatingPowerupFill)
             {
                 powerupFillMaterial.SetFloat(powerupFillProgressPropertyId, powerupFillNormalizedTime);
                 if (powerupFillNormalizedTime == 1f)
                 {
-                    isAnimatingPoweruUpFill = false;
+                    isAnimatingPowerupFill = false;
                     isAnimatingPowerupShine = true;
                     powerupFillNormalizedTime = 0f;
                 }

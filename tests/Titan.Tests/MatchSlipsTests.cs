@@ -187,7 +187,7 @@ namespace Titan.Tests
 				Catch(PowerUp.PowerUpType.FasterBalls);
 				Catch(PowerUp.PowerUpType.FasterBalls);
 				Frames(90);
-				/* One speed-up of 2 (BREAKOUT_SLOW_VALUE), made longer by the second and third. */
+				/* One speed-up of 2 (BREAKOUT_SPEEDUP_VALUE), made longer by the second and third. */
 				Assert.Equal(before + 2f, Ball.GlobalBallVelocity, 3);
 			});
 		}
