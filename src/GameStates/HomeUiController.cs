@@ -383,7 +383,7 @@ namespace Titan.GameStates
 			Player player = PlayerManager.Instance.CurrentPlayer;
 
 			int boosterNumberUnlocked = player.BoosterNumberUnlocked;
-			if(boosterNumberUnlocked < 1 && player.GetLevelData(8).locked == false)
+			if(boosterNumberUnlocked < 1 && player.GetLevelData(DialogState_PreMatch.BOOSTER1_UNLOCK_LEVEL).locked == false)
 			{
 				DialogState_BoosterUnlocked.SetBoosterType(1);
 				player.BoosterNumberUnlocked = 1;
@@ -395,7 +395,7 @@ namespace Titan.GameStates
 					GameManager.Instance.OpenDialog(DialogStateEnum.DialogState_BoosterUnlocked);
 				}
 			}
-			else if(boosterNumberUnlocked < 2 && player.GetLevelData(19).locked == false)
+			else if(boosterNumberUnlocked < 2 && player.GetLevelData(DialogState_PreMatch.BOOSTER2_UNLOCK_LEVEL).locked == false)
 			{
 				DialogState_BoosterUnlocked.SetBoosterType(2);
 				player.BoosterNumberUnlocked = 2;
@@ -407,7 +407,7 @@ namespace Titan.GameStates
 					GameManager.Instance.OpenDialog(DialogStateEnum.DialogState_BoosterUnlocked);
 				}
 			}
-			else if(boosterNumberUnlocked < 3 && player.GetLevelData(25).locked == false)
+			else if(boosterNumberUnlocked < 3 && player.GetLevelData(DialogState_PreMatch.BOOSTER3_UNLOCK_LEVEL).locked == false)
 			{
 				DialogState_BoosterUnlocked.SetBoosterType(3);
 				player.BoosterNumberUnlocked = 3;
@@ -421,15 +421,15 @@ namespace Titan.GameStates
 			}
 			else
 			{
-				if(player.GetLevelData(8).locked == false)
+				if(player.GetLevelData(DialogState_PreMatch.BOOSTER1_UNLOCK_LEVEL).locked == false)
 				{
 					AchievementManager.Instance.OnPowerupUnlocked(1);
 				}
-				if(player.GetLevelData(19).locked == false)
+				if(player.GetLevelData(DialogState_PreMatch.BOOSTER2_UNLOCK_LEVEL).locked == false)
 				{
 					AchievementManager.Instance.OnPowerupUnlocked(2);
 				}
-				if(player.GetLevelData(25).locked == false)
+				if(player.GetLevelData(DialogState_PreMatch.BOOSTER3_UNLOCK_LEVEL).locked == false)
 				{
 					AchievementManager.Instance.OnPowerupUnlocked(3);
 				}
@@ -446,7 +446,7 @@ namespace Titan.GameStates
 			}
 			else
 			{
-				if(player.GetLevelData(13).locked == false)
+				if(player.GetLevelData(TutorialTip_BreakoutModeUnlocked.LEVEL_ID_TRIGGER).locked == false)
 				{
 					tutorialTip_breakoutModeUnlocked.EnableButton();
 					RefreshBreakoutQuestsAndQuestBadge();

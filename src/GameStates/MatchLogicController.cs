@@ -594,14 +594,14 @@ namespace Titan.GameStates
 
 
                 // Setup character action animation info. One parameter for each 
-                int _action = (int)CharacterControllerMatchAction.Count;
-                characterAnimationParameterIds = new int[_action];
+                int actionCount = (int)CharacterControllerMatchAction.Count;
+                characterAnimationParameterIds = new int[actionCount];
                 for (int i = 0; i < characterAnimationParameterIds.Length; i++)
                 {
                     characterAnimationParameterIds[i] = Animator.StringToHash(((CharacterControllerMatchAction)i).ToString());
                 }
-                typewriterDelayTimers = new float[_action - 2];
-                typewritersAnimating = new bool[_action - 2];
+                typewriterDelayTimers = new float[actionCount - 2];
+                typewritersAnimating = new bool[actionCount - 2];
             }
 
             PlayCharacterAnimation(CharacterControllerMatchAction.HideAllStates);
@@ -777,16 +777,16 @@ namespace Titan.GameStates
             pad.UpdatePadModules();
             scoreProgressBar.UpdateScoreProgress();
 
-            foreach(Brick simple in level.Bricks)
+            foreach(Brick brick in level.Bricks)
             {
-                if(simple != null)
+                if(brick != null)
                 {
-                    var type = simple.Type;
+                    var type = brick.Type;
                     if (type != BrickType.Gem &&
                         type != BrickType.Unstable)
                     {
-                        simple.TakeDamage(0, level);
-                        simple.OnHitEffectInitialize();
+                        brick.TakeDamage(0, level);
+                        brick.OnHitEffectInitialize();
                         break;
                     }
                 }
@@ -871,7 +871,7 @@ namespace Titan.GameStates
 
                 if (this.ballAccelerationIntervalTimer <= 0f)
                 {
-                    this.ballAccelerationIntervalTimer = 10f;
+                    this.ballAccelerationIntervalTimer = Ball.BALL_ACCELERATION_INTERVAL;
 
                     Ball ball;
                     LinkedListNode<Ball> node = balls.First;
@@ -1242,8 +1242,8 @@ namespace Titan.GameStates
         public void UpdateOnLifeLost()
         {
             MatchUiController matchUiController = (MatchUiController)MatchGameState.Instance.UiController;
-            bool multiball = matchUiController.ReduceLifeCounter();
-            if (multiball)
+            bool hasLivesLeft = matchUiController.ReduceLifeCounter();
+            if (hasLivesLeft)
             {
                 CreateDefaultBall(false);
             }
@@ -1262,7 +1262,7 @@ namespace Titan.GameStates
         private void InitializeFirstTime()
         {
             screenWidth = Screen.width;
-            float borderX = GameCamera.orthographicSize * 0.5625f; // Aspect ratio 9.16
+            float borderX = GameCamera.orthographicSize * GlobalSettings.GAME_ASPECT_RATIO;
             screenBorders = new Vector4(-borderX, borderX, -GameCamera.orthographicSize, GameCamera.orthographicSize);
 
             deathLineColor_propId = Shader.PropertyToID("_LaserColor");
@@ -1305,7 +1305,7 @@ namespace Titan.GameStates
 
         private void CreateDefaultBall(bool resetGlobalVelocity)
         {
-            ballAccelerationIntervalTimer = 10f;
+            ballAccelerationIntervalTimer = Ball.BALL_ACCELERATION_INTERVAL;
 
             if (resetGlobalVelocity)
                 Ball.ResetGlobalVelocity(level);
@@ -1347,24 +1347,24 @@ namespace Titan.GameStates
 
         private void ResetMatchCameraPosition()
         {
-            Vector3 localPos1 = GameCamera.transform.localPosition;
-            localPos1.x = 0;
-            localPos1.y = 0;
-            GameCamera.transform.localPosition = localPos1;
+            Vector3 cameraLocalPosition = GameCamera.transform.localPosition;
+            cameraLocalPosition.x = 0;
+            cameraLocalPosition.y = 0;
+            GameCamera.transform.localPosition = cameraLocalPosition;
         }
 
         public void SetDeathLineReachedColor()
         {
-            Vector3 local = deathLineRenderer.transform.localScale;
-            local.y = 0.3f;
-            deathLineRenderer.transform.localScale = local;
+            Vector3 localScale = deathLineRenderer.transform.localScale;
+            localScale.y = 0.3f;
+            deathLineRenderer.transform.localScale = localScale;
             deathLineRenderer.material.SetColor(deathLineColor_propId, deathLineReachedColor);
         }
         public void ResetDeathLineColor()
         {
-            Vector3 local = deathLineRenderer.transform.localScale;
-            local.y = 0.2f;
-            deathLineRenderer.transform.localScale = local;
+            Vector3 localScale = deathLineRenderer.transform.localScale;
+            localScale.y = 0.2f;
+            deathLineRenderer.transform.localScale = localScale;
             deathLineRenderer.material.SetColor(deathLineColor_propId, deathLineNormalColor);
         }
 
@@ -1520,9 +1520,9 @@ namespace Titan.GameStates
             {
                 Touch touch = Input.GetTouch(0);
 
-                bool finger0Present = false;
+                bool controllingFingerPresent = false;
                 bool pointerOverUi = false;
-                int finger0Index = 0;
+                int controllingFingerIndex = 0;
 
                 for (int i = touchCount - 1; i >= 0; i--)
                 {
@@ -1534,8 +1534,8 @@ namespace Titan.GameStates
                     //control check
                     if (touch.fingerId == touchFingerIdControllingPad)
                     {
-                        finger0Present = true;
-                        finger0Index = i;
+                        controllingFingerPresent = true;
+                        controllingFingerIndex = i;
                     }
                 }
                 //UI icons are not blocking -> touching of the pad works
@@ -1544,7 +1544,7 @@ namespace Titan.GameStates
                 if (pointerOverUi)
                     return;
 
-                if (!finger0Present)
+                if (!controllingFingerPresent)
                 {
                     touchFingerIdControllingPad = touch.fingerId;
                     inputPosX = touch.position.x;
@@ -1554,7 +1554,7 @@ namespace Titan.GameStates
                 else
                 {
                     //finger0 is in place -> continue
-                    touch = Input.GetTouch(finger0Index);
+                    touch = Input.GetTouch(controllingFingerIndex);
                     touchFingerIdControllingPad = touch.fingerId;
 
                     inputPosX = touch.position.x;
