@@ -26,14 +26,14 @@ public class NativeCallbackManager
 	#endregion
 
 	private List<Action> delegateList;
-	private List<Action<object>> delegateList2;
-	private List<object> delegateList2Params;
+	private List<Action<object>> parameterizedDelegateList;
+	private List<object> parameterizedDelegateArgs;
 	private object locker = new object();
 	public NativeCallbackManager()
 	{
 		delegateList = new List<Action>(10);
-		delegateList2 = new List<Action<object>>(10);
-		delegateList2Params = new List<object>(10);
+		parameterizedDelegateList = new List<Action<object>>(10);
+		parameterizedDelegateArgs = new List<object>(10);
 	}
 
 	public void AddMethod(Action method)
@@ -48,8 +48,8 @@ public class NativeCallbackManager
 	{
 		lock (locker)
 		{
-			delegateList2.Add(method);
-			delegateList2Params.Add(obj);
+			parameterizedDelegateList.Add(method);
+			parameterizedDelegateArgs.Add(obj);
 		}
 	}
 
@@ -75,19 +75,19 @@ public class NativeCallbackManager
 					delegateList.Clear();
 				}
 			}
-			if (delegateList2.Count > 0)
+			if (parameterizedDelegateList.Count > 0)
 			{
 				try
 				{
-					for (int i = 0; i < delegateList2.Count; i++)
+					for (int i = 0; i < parameterizedDelegateList.Count; i++)
 					{
-						delegateList2[i](delegateList2Params[i]);
+						parameterizedDelegateList[i](parameterizedDelegateArgs[i]);
 					}
 				}
 				finally
 				{
-					delegateList2.Clear();
-					delegateList2Params.Clear();
+					parameterizedDelegateList.Clear();
+					parameterizedDelegateArgs.Clear();
 				}
 			}
 		}

@@ -15,9 +15,9 @@ public class PostmatchStarSoundActivator : MonoBehaviour
         starId *= 2;
 
         //The relative tonality of the sound.
-        float P = Mathf.Pow(2, starId / 12f);
+        float pitchFactor = Mathf.Pow(2, starId / 12f);
 
-        LT_Postmatch.StarSoundObject.Play(1f, P);
+        LT_Postmatch.StarSoundObject.Play(1f, pitchFactor);
     }
 
     public void PlayFlawlessCrownSound()

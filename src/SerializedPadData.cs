@@ -95,7 +95,7 @@ namespace Titan
             byte listSize = br.ReadByte();
             for (int i = 0; i < listSize; i++)
             {
-                PadColorSchemeStatus data = (PadColorSchemeStatus)br.ReadByte();
+                PadColorSchemeStatus status = (PadColorSchemeStatus)br.ReadByte();
                 byte index = br.ReadByte();
                 bool existedBefore = false;
                 for (int j = 0; j < padColorSchemeDataList.Count; j++)
@@ -103,15 +103,15 @@ namespace Titan
                     existedBefore = padColorSchemeDataList[j].padColorSchemeIndex == index;
                     if (existedBefore)
                     {
-                        padColorSchemeDataList[j].padColorSchemeStatus = data;
+                        padColorSchemeDataList[j].padColorSchemeStatus = status;
                         break;
                     }
                 }
                 if (!existedBefore)
                 {
-                    padColorSchemeDataList.Add(new PadColorSchemeData(index, data));
+                    padColorSchemeDataList.Add(new PadColorSchemeData(index, status));
                 }
-                if (data == PadColorSchemeStatus.Equipped)
+                if (status == PadColorSchemeStatus.Equipped)
                 {
                     player.EquipPadFromLastSession(index);
                 }

@@ -78,7 +78,7 @@ namespace Titan
 
         public SerializedPlayerData()
         {
-            tutorialTipsData = new int[17];
+            tutorialTipsData = new int[(int)Titan.Ui.TutorialTip.TutorialTipType.Count];
             levelDataArray = new LevelData[LevelManager.Instance.NumberOfLevels];
 
             for (int i = 0; i < levelDataArray.Length; i++)

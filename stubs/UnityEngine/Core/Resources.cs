@@ -1,4 +1,4 @@
-/* Stand-in for UnityEngine's Resources: Load reads Resources/<path>.json (a prefab or an asset, see DESIGN.md "Data") or, for a TextAsset, <path>.txt beside the game assembly; the same path gives the same asset until UnloadAsset. */
+/* Stand-in for UnityEngine's Resources: Load reads Resources/<path>.json (a prefab or an asset) or, for a TextAsset, <path>.txt beside the game assembly; the same path gives the same asset until UnloadAsset. */
 using System;
 using System.Collections.Generic;
 using System.IO;

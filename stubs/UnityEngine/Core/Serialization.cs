@@ -1,4 +1,4 @@
-/* Stand-in for UnityEngine's serialization (DESIGN.md "Serialized fields without a scene", "Data"): which fields are serialized,
+/* Stand-in for UnityEngine's serialization: which fields are serialized,
    filling them from JSON data, wiring the references the data leaves empty, building assets from their JSON, and the
    deep copy that Instantiate makes. The one place where this is done. */
 using System;
@@ -73,7 +73,7 @@ namespace UnityEngine
 			return t;
 		}
 
-		/* 1: values from the data by field (or engine property) name; 2-3: for the game's serialized fields still empty
+		/* Values from the data by field (or engine property) name; then, for the game's serialized fields still empty
 		   and not given (a null given in the data stays null), references found in the tree or made, empty arrays and
 		   lists, made [Serializable] objects, "" for strings. */
 		internal static void Fill(object target, JsonElement data, Transform root, GameObject owner)
