@@ -7,7 +7,7 @@ namespace Titan.LevelTree
     {
         private RectTransform rectTransform;
         private RawImage rawImage;
-        private int peopertyId_BackgroundSelection;
+        private int propertyId_BackgroundSelection;
 
         int index = -1;
 
@@ -32,7 +32,7 @@ namespace Titan.LevelTree
             rectTransform = GetComponent<RectTransform>();
             rawImage = GetComponent<RawImage>();
             rawImage.material = Instantiate(rawImage.material);
-            peopertyId_BackgroundSelection = Shader.PropertyToID("_BackgroundSelection");
+            propertyId_BackgroundSelection = Shader.PropertyToID("_BackgroundSelection");
         }
 
         public void UpdatePosition(int index, float backgroundHeight)
@@ -48,7 +48,7 @@ namespace Titan.LevelTree
             this.index = index;
             rectTransform.anchoredPosition = new Vector2(0, index * backgroundHeight);
 
-            rawImage.material.SetVector(peopertyId_BackgroundSelection, backgroundData[index % 4]);
+            rawImage.material.SetVector(propertyId_BackgroundSelection, backgroundData[index % 4]);
 
             if (index % 8 > 3)
             {

@@ -29,7 +29,7 @@ namespace Titan.LevelTree
         private Color inactiveColor;
         [SerializeField]
         private RawImage capsuleRawImage;
-        private RectTransform rectTranform;
+        private RectTransform rectTransform;
 
         public Transform connectionPoint;
 
@@ -97,10 +97,10 @@ namespace Titan.LevelTree
 
         private void Awake()
         {
-            rectTranform = GetComponent<RectTransform>();
+            rectTransform = GetComponent<RectTransform>();
             capsuleRawImage.material = Instantiate(capsuleRawImage.material);
             shaderId_Progress = Shader.PropertyToID("_Progress");
-            baseScale = rectTranform.localScale;
+            baseScale = rectTransform.localScale;
         }
 
         void Start()
@@ -113,7 +113,7 @@ namespace Titan.LevelTree
 
         void OnDisable()
         {
-            rectTranform.localScale = baseScale;
+            rectTransform.localScale = baseScale;
         }
 
         public void RefreshValues()
@@ -121,19 +121,19 @@ namespace Titan.LevelTree
             uiButton.Text.text = levelId.ToString();
 
             Player player = PlayerManager.Instance.CurrentPlayer;
-            LevelData clevelData = player.GetLevelData(levelId);
-            bool interactable = !clevelData.locked;
-            starsController.SetStars(clevelData.starsCount, !interactable);
+            LevelData levelData = player.GetLevelData(levelId);
+            bool interactable = !levelData.locked;
+            starsController.SetStars(levelData.starsCount, !interactable);
 
             SetInteractable(interactable);
 
-            bool isNeighborLower = false;
+            bool isNextLevelUnlocked = false;
             if (levelId + 1 <= LevelManager.Instance.NumberOfLevels)
             {
-                isNeighborLower = !player.GetLevelData(levelId + 1).locked;
+                isNextLevelUnlocked = !player.GetLevelData(levelId + 1).locked;
             }
 
-            if (isNeighborLower)
+            if (isNextLevelUnlocked)
             {
                 lineRendererOut.startColor = activeLinesColor;
                 lineRendererOut.endColor = activeLinesColor;
@@ -144,7 +144,7 @@ namespace Titan.LevelTree
                 lineRendererOut.endColor = inActiveLinesColor;
             }
 
-            gemOnLevelIndicator.SetActive(clevelData.gemCount - clevelData.gemBricksCollected.Count > 0);
+            gemOnLevelIndicator.SetActive(levelData.gemCount - levelData.gemBricksCollected.Count > 0);
 
             if (FB.IsLoggedIn)
             {
@@ -179,8 +179,8 @@ namespace Titan.LevelTree
             if (interactable)
             {
                 Player player = PlayerManager.Instance.CurrentPlayer;
-                LevelData clevelData = player.GetLevelData(levelId);
-                Color mainColor = player.BrickThemePrefab.BrickColorSchemes[clevelData.brickColorSchemeIndex].GetRepresentativeColor();
+                LevelData levelData = player.GetLevelData(levelId);
+                Color mainColor = player.BrickThemePrefab.BrickColorSchemes[levelData.brickColorSchemeIndex].GetRepresentativeColor();
                 capsuleRawImage.color = mainColor;
 
                 if (capsuleRawImage.material.IsKeywordEnabled("GRAYSCALE"))
@@ -262,7 +262,7 @@ namespace Titan.LevelTree
                 float alpha = fillAC2.Evaluate(animationNormalizedTime);
                 float scaleChange = fillScaleCurve.Evaluate(animationNormalizedTime) * fillScaleCurveMultiplier;
 
-                rectTranform.localScale = baseScale + new Vector3(scaleChange, scaleChange, scaleChange);
+                rectTransform.localScale = baseScale + new Vector3(scaleChange, scaleChange, scaleChange);
                 capsuleRawImage.material.SetFloat(shaderId_Progress, progress);
                 focusEffectCanvasGroup.alpha = alpha;
                 focusEffectCanvasGroup.transform.localScale = Vector3.one * alpha;
@@ -356,7 +356,7 @@ namespace Titan.LevelTree
 
         public void SetPositionAndId(Vector2 position, RectTransform friendSlot, int levelId)
         {
-            rectTranform.anchoredPosition = position;
+            rectTransform.anchoredPosition = position;
 
             levelTreeFBFriendSlot.SetPosition(friendSlot);
             this.levelId = levelId;

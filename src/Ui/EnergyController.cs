@@ -335,10 +335,10 @@ namespace Titan.Ui
         {
             CheckEnergyRefill();
 
-            int livesFull = PlayerManager.Instance.CurrentPlayer.Energy;
-            if (livesFull < maxEnergy)
+            int playerEnergy = PlayerManager.Instance.CurrentPlayer.Energy;
+            if (playerEnergy < maxEnergy)
             {
-                int timeLeft = (maxEnergy - livesFull) * refillEnergyCooldown;
+                int timeLeft = (maxEnergy - playerEnergy) * refillEnergyCooldown;
 
                 System.DateTime currTime = System.DateTime.Now;
                 System.DateTime lastRefillTime = System.DateTime.FromBinary(PlayerManager.Instance.CurrentPlayer.LastEnergyRefillDateTime);

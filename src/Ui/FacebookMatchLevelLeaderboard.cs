@@ -240,11 +240,11 @@ namespace Titan.Ui
             for (int i = 0; i < playerCount; ++i)
             {
                 var slot = slots[i];
-                var bucketUser = slot.FacebookUser;
+                var slotUser = slot.FacebookUser;
 
-                if (bucketUser != currentPlayer)
+                if (slotUser != currentPlayer)
                 {
-                    bucketUser.GetLevelScore(currentLevelId, slot.RefreshUserScore);
+                    slotUser.GetLevelScore(currentLevelId, slot.RefreshUserScore);
                 }
                 else
                 {

@@ -14,7 +14,7 @@ namespace Titan.Ui
         [SerializeField]
         Transform highlightedRoot;
 
-        Transform scoreBarParent;
+        Transform timeBarParent;
 
         protected override void CheckTutorialConditions()
         {
@@ -32,7 +32,7 @@ namespace Titan.Ui
         {
             gameObject.SetActive(true);
 
-            scoreBarParent = timeBar.transform.parent;
+            timeBarParent = timeBar.transform.parent;
             timeBar.transform.SetParent(highlightedRoot, true);
 
             Time.timeScale = 0f;
@@ -46,9 +46,9 @@ namespace Titan.Ui
         {
             gameObject.SetActive(false);
 
-            if (scoreBarParent != null)
+            if (timeBarParent != null)
             {
-                timeBar.transform.SetParent(scoreBarParent, true);
+                timeBar.transform.SetParent(timeBarParent, true);
             }
 
             needsTimeScaleZero = false;

@@ -16,13 +16,13 @@ namespace Titan.Ui
         [SerializeField]
         Transform highlightedRoot;
 
-        Transform scoreBarParent;
+        Transform timeBarParent;
 
         protected override void Show()
         {
             gameObject.SetActive(true);
 
-            scoreBarParent = timeBar.transform.parent;
+            timeBarParent = timeBar.transform.parent;
             timeBar.transform.SetParent(highlightedRoot, true);
 
             infoText.text = LevelManager.Instance.GetLevelTypeDescription();
@@ -35,9 +35,9 @@ namespace Titan.Ui
         {
             gameObject.SetActive(false);
 
-            if (scoreBarParent != null)
+            if (timeBarParent != null)
             {
-                timeBar.transform.SetParent(scoreBarParent, true);
+                timeBar.transform.SetParent(timeBarParent, true);
             }
 
             needsTimeScaleZero = false;

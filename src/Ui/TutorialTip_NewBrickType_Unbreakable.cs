@@ -13,7 +13,7 @@ namespace Titan.Ui
         [SerializeField] Text txt_callout = null;
         [SerializeField] LocalizationFontType calloutFontType = LocalizationFontType.Type1;
 
-        const string LOCALIZATION_KEY_BRICKS_MOVING = "TUTORIAL_UNBREAKABLE_BRICKS";
+        const string LOCALIZATION_KEY_BRICKS_UNBREAKABLE = "TUTORIAL_UNBREAKABLE_BRICKS";
 
         public const int LEVEL_ID_TRIGGER = 107;
 
@@ -41,7 +41,7 @@ namespace Titan.Ui
 
             Time.timeScale = 0;
             TutorialTip.needsTimeScaleZero = true;
-            txt_callout.text = LocalizationManager.Get(LOCALIZATION_KEY_BRICKS_MOVING);
+            txt_callout.text = LocalizationManager.Get(LOCALIZATION_KEY_BRICKS_UNBREAKABLE);
             txt_callout.font = LocalizationManager.Get(calloutFontType);
 
             MatchLogicController tmp_logicController = (MatchLogicController)MatchGameState.Instance.LogicController;

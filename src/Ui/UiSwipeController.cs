@@ -38,7 +38,7 @@ namespace Titan.Ui
         /// </summary>
         Vector2 inputPosStartModulo;
         Vector2 dragVector;
-        bool onEndEvents;
+        bool hasEndEvents;
 
         int swipeHorizontalDistanceModuloCount;
 
@@ -57,7 +57,7 @@ namespace Titan.Ui
         private void Awake() {
             // Checked once here, so HandleEvents can skip the end-of-swipe block when no end event
             // is assigned.
-            onEndEvents = onSwipeEnd != null || onSwipeEndHorizontal != null || onSwipeEndVertical != null;
+            hasEndEvents = onSwipeEnd != null || onSwipeEndHorizontal != null || onSwipeEndVertical != null;
         }
 
         public void UpdateInput() {
@@ -133,7 +133,7 @@ namespace Titan.Ui
             }
 
             //HANDLE END EVENTS
-            if (onEndEvents && isInputPosEnded) {
+            if (hasEndEvents && isInputPosEnded) {
                 // Measured from touch start to the last recorded point. onSwipeEnd tests its
                 // length, while the other two test x and y separately, so one swipe can fire
                 // several of them.
