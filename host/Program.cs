@@ -45,13 +45,13 @@ public static class Program
 		string line;
 		while ((line = Console.ReadLine()) != null)
 		{
-			string[] w = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
-			if (w.Length == 0)
+			string[] parts = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+			if (parts.Length == 0)
 				continue;
-			string arg = w.Length > 1 ? w[1].Trim() : "";
+			string arg = parts.Length > 1 ? parts[1].Trim() : "";
 			try
 			{
-				Run(w[0], arg);
+				Run(parts[0], arg);
 			}
 			catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
 			{

@@ -24,17 +24,17 @@ namespace UnityEngine
 
 		public static event LogCallback logMessageReceived;
 
-		static string dataPath;
+		static string persistentDataPathSet;
 
 		public static string persistentDataPath
 		{
 			get
 			{
-				string path = dataPath ?? Path.Combine(Directory.GetCurrentDirectory(), "save");
+				string path = persistentDataPathSet ?? Path.Combine(Directory.GetCurrentDirectory(), "save");
 				Directory.CreateDirectory(path);
 				return path;
 			}
-			set { dataPath = value; }
+			set { persistentDataPathSet = value; }
 		}
 
 		public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
