@@ -1539,7 +1539,7 @@ namespace Titan.GameStates
                     }
                 }
                 //UI icons are not blocking -> touching of the pad works
-                //finger 0 is not in place -> refresh with new finger; use the one touched the screen last
+                //the controlling finger is not in place -> refresh with new finger; use the one touched the screen last
 
                 if (pointerOverUi)
                     return;
@@ -1553,7 +1553,7 @@ namespace Titan.GameStates
                 }
                 else
                 {
-                    //finger0 is in place -> continue
+                    //the controlling finger is in place -> continue
                     touch = Input.GetTouch(controllingFingerIndex);
                     touchFingerIdControllingPad = touch.fingerId;
 
