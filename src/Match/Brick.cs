@@ -147,7 +147,7 @@ namespace Titan.Match
         public virtual bool IsSolidState()
         {
             //check if brick is in solid state (not fading out or it's spawned during the match)
-            return !ignoreCollision && ((!isFadingBrick || brickFadeState == BrickFadeState.Solid) && !isSpawningBrick || spawningCollision);
+            return !ignoreCollision && ((!isFadingBrick || brickFadeState == BrickFadeState.Solid) && !isSpawningBrick || spawningCollision && isSpawningBrick);
         }
 
         public void Place(Vector3 position, bool trySetLowestBrick = true)
@@ -210,6 +210,7 @@ namespace Titan.Match
             isMovingRight = true;
             movingBrickExtraSlotColumn = -1;
             isSpawningBrick = false;
+            isSpawningAndFading = false;
             spawningCollision = false;
             powerUpType = PowerUp.PowerUpType.Undefined;
             brickOriginalScale = transform.localScale;
@@ -330,6 +331,7 @@ namespace Titan.Match
             movingBrickExtraSlotColumn = -1;
 
             isSpawningBrick = false;
+            isSpawningAndFading = false;
             spawningCollision = false;
 
             hp = startingHp;
