@@ -656,6 +656,14 @@ namespace Titan
         /// </summary>
         public void BuyPad(int padIndex, int padPrice)
         {
+            // The price is taken first in secondary currency through AddSecondaryCurrency, which
+            // saves on success and opens the gem shop when the gems are too few; a refused payment
+            // leaves the pads as they were. BuyPad itself does not call SaveGame.
+            if (!AddSecondaryCurrency(-padPrice))
+            {
+                return;
+            }
+
             // Buying equips the pad at once with colour scheme 0, and that scheme is marked
             // Equipped.
             SetEquippedPadColorSchemeStatusToOwned();
@@ -666,10 +674,6 @@ namespace Titan
             serializedPadData.padOwned = true;
             serializedPadData.SetPadColorSchemeData(EquippedPadColorId, PadColorScheme.PadColorSchemeStatus.Equipped);
 
-            // The price is taken in secondary currency through AddSecondaryCurrency, which saves
-            // on success; BuyPad itself does not call SaveGame.
-            AddSecondaryCurrency(-padPrice);
-            
             // The currency display is refreshed only when a game state exists.
             if (GameManager.Instance.CurrentGameState != null)
             {
@@ -684,6 +688,14 @@ namespace Titan
         /// </summary>
         public void BuyPadColor(int padIndex, int padColorScheme, int padColorSchemePrice)
         {            
+            // The colour is paid first in primary currency through AddPrimaryCurrency, which saves
+            // on success and opens the coin shop when the coins are too few; a refused payment
+            // leaves the colour schemes as they were.
+            if (!AddPrimaryCurrency(-padColorSchemePrice))
+            {
+                return;
+            }
+
             // SetEquippedPadColorSchemeStatusToOwned works on the currently equipped ids. If the
             // old scheme should drop from Equipped to Owned, it has to run before this method or
             // EquipPad replaces those ids.
@@ -692,9 +704,6 @@ namespace Titan
 
             SerializedPadData serializedPadData = serializedPadDataArray[EquippedPadId];
             serializedPadData.SetPadColorSchemeData(EquippedPadColorId, PadColorScheme.PadColorSchemeStatus.Equipped);
-            // The colour is paid in primary currency through AddPrimaryCurrency, which saves on
-            // success.
-            AddPrimaryCurrency(-padColorSchemePrice);
 
             // This refresh has no null check, unlike the one in BuyPad, so a current game state
             // must exist when this is called.
